@@ -9,6 +9,11 @@ namespace PrinoVex.Product.BKFRepair
         public delegate void OnPercentDone(ref int percentDone);
         public event OnPercentDone PercentDone;
 
+        public NTBackupStream(string fileName)
+            : base(new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
+        {
+        }
+
         public TapeBlockData ReadDBLK()
         {
             DataSetBlockType Type = this.PeekNextBlockType();

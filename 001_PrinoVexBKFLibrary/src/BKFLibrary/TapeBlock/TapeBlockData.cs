@@ -102,6 +102,7 @@ namespace PrinoVex.Product.BKFRepair
                 ControlBlock = Reader.ReadUInt32();
                 Reserved4 = Reader.ReadUInt32();
                 OsSpecificData = Reader.ReadOsSpecificData(StartPosition,OSID, OSVersion, BlockType);
+                Reader.BaseStream.Seek(StartPosition + 48, SeekOrigin.Begin); // past the OS data address, whatever the OS class read
                 StringType = (StringCodeType)Reader.ReadByte();
                 Reserved5 = Reader.ReadByte();
                 HeaderChecksum = Reader.ReadUInt16();
@@ -359,7 +360,7 @@ namespace PrinoVex.Product.BKFRepair
             FormatLogicalAddress = Reader.ReadUInt32();
             ReservedMBC = Reader.ReadUInt16();
             int Len = Reader.ReadByte();
-            OffsetToFirstEvent = Convert.ToInt64(DisplayableSize);
+            OffsetToFirstEvent = Convert.ToInt64(DisplayableSize) + 4; // past the entry's own ETED
             Reserved1 = Reader.ReadUInt16();
             ulong MaxFileSize = 1024 * 1024 * 1024;
             Reserved2 = Reader.ReadByte();
@@ -458,6 +459,153 @@ namespace PrinoVex.Product.BKFRepair
                 if (i < FilemarkEntriesUsed)
                     PBAofPreviousFilemarksArray.SetValue(val, i);
             }  
+        }
+    }
+
+    // TAPE
+    /// <summary>
+    /// Tape header descriptor block.
+    /// </summary>
+    public class HeaderDescriptorBlock : TapeBlockData
+    {
+        public string MediaName;
+
+        public DateTime MediaDate;
+
+        /// <summary>
+        /// Header Descriptor Block Constructor.
+        /// </summary>
+        /// <param name="Reader">NTBackup Stream.</param>
+        public HeaderDescriptorBlock(NTBackupStream Reader) : base()
+        {
+            ReadData(Reader);
+            // media family id, TAPE attributes, media sequence number, password encryption, soft filemark size, catalog type
+            Reader.BaseStream.Seek(16, SeekOrigin.Current);
+            MediaName = Reader.ReadString(StartPosition, StringType);
+            // media description, media password, software name, format logical block size, software vendor id
+            Reader.BaseStream.Seek(16, SeekOrigin.Current);
+            MediaDate = Reader.ReadDate();
+            ReadStreams(Reader);
+        }
+    }
+
+    // SSET
+    /// <summary>
+    /// Start of data set block.
+    /// </summary>
+    public class BODataSetBlock : TapeBlockData
+    {
+        public ushort DataSetNumber;
+
+        public string DataSetName;
+
+        public string UserName;
+
+        /// <summary>
+        /// Start of Data Set Block Constructor.
+        /// </summary>
+        /// <param name="Reader">NTBackup Stream.</param>
+        public BODataSetBlock(NTBackupStream Reader) : base()
+        {
+            ReadData(Reader);
+            // SSET attributes, password encryption, software compression, software vendor id
+            Reader.BaseStream.Seek(10, SeekOrigin.Current);
+            DataSetNumber = Reader.ReadUInt16();
+            DataSetName = Reader.ReadString(StartPosition, StringType);
+            // data set description, data set password
+            Reader.BaseStream.Seek(8, SeekOrigin.Current);
+            UserName = Reader.ReadString(StartPosition, StringType);
+            ReadStreams(Reader);
+        }
+    }
+
+    // VOLB
+    /// <summary>
+    /// Volume block.
+    /// </summary>
+    public class VolumeBlock : TapeBlockData
+    {
+        public string DeviceName;
+
+        /// <summary>
+        /// Volume Block Constructor.
+        /// </summary>
+        /// <param name="Reader">NTBackup Stream.</param>
+        public VolumeBlock(NTBackupStream Reader) : this(Reader, true)
+        {
+        }
+
+        /// <summary>
+        /// Volume Block Constructor.
+        /// </summary>
+        /// <param name="Reader">NTBackup Stream.</param>
+        /// <param name="SkipStreamData">false to read the data of the volume streams too.</param>
+        public VolumeBlock(NTBackupStream Reader, bool SkipStreamData) : base()
+        {
+            ReadData(Reader);
+            // VOLB attributes
+            Reader.BaseStream.Seek(4, SeekOrigin.Current);
+            DeviceName = Reader.ReadString(StartPosition, StringType);
+            if (SkipStreamData)
+                ReadStreams(Reader);
+            else
+                ReadVolumeStream(Reader);
+        }
+    }
+
+    // DIRB
+    /// <summary>
+    /// Folder block.
+    /// </summary>
+    class FolderBlock : TapeBlockData
+    {
+        public EDIRBAttributes DIRBAttributes;
+
+        /// <summary>
+        /// Directory name, with its terminator.
+        /// </summary>
+        public string DirectoryName;
+
+        /// <summary>
+        /// Folder Block Constructor.
+        /// </summary>
+        /// <param name="Reader">NTBackup Stream.</param>
+        public FolderBlock(NTBackupStream Reader) : base()
+        {
+            ReadData(Reader);
+            DIRBAttributes = (EDIRBAttributes)Reader.ReadUInt32();
+            // last modification, creation, backup and last access dates, directory id
+            Reader.BaseStream.Seek(24, SeekOrigin.Current);
+            DirectoryName = Reader.ReadString(StartPosition, StringType);
+            ReadStreams(Reader);
+        }
+    }
+
+    // CFIL
+    /// <summary>
+    /// Corrupt file block.
+    /// </summary>
+    public class CorruptBlock : TapeBlockData
+    {
+        /// <param name="Reader">NTBackup Stream.</param>
+        public CorruptBlock(NTBackupStream Reader) : base()
+        {
+            ReadData(Reader);
+            ReadStreams(Reader);
+        }
+    }
+
+    // ESET
+    /// <summary>
+    /// End of data set block.
+    /// </summary>
+    public class EODataSetBlock : TapeBlockData
+    {
+        /// <param name="Reader">NTBackup Stream.</param>
+        public EODataSetBlock(NTBackupStream Reader) : base()
+        {
+            ReadData(Reader);
+            ReadStreams(Reader);
         }
     }
 }

@@ -366,7 +366,7 @@ namespace PrinoVex.Product.BKFRepair
 
                 long bufBlock = 1048576;
 
-                if (TotalDone < (ulong)(mStream.BaseStream.Length - bufBlock))
+                if ((long)TotalDone < mStream.BaseStream.Length - bufBlock)
                     MTFDB = new byte[bufBlock];
                 else
                 {

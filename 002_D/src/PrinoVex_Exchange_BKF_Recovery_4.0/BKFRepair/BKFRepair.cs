@@ -205,7 +205,7 @@ namespace PrinoVex.Product.BKFRepair
             if (tn == null)
             {
                 tn = new TreeNode(volNode.Name.Substring(0, volNode.Name.Length - 1));
-                if (volNode.Type == DataSetType.TYPE_VOLUME)
+                if (volNode.Type == DataSetType.Volume)
                 {
                     tn.ImageIndex = 2;
                     tn.SelectedImageIndex = 2;
@@ -305,7 +305,7 @@ namespace PrinoVex.Product.BKFRepair
                 if (treeNode.Tag != null)
                 {
                     TapesSection tapesSection = (TapesSection)treeNode.Tag;
-                    if (tapesSection.Type == DataSetType.TYPE_FOLDER)
+                    if (tapesSection.Type == DataSetType.Folder)
                         treeNode.ContextMenuStrip = ContextMenu_TreePopup; 
                 }
                 if (treeNode.Nodes.Count > 0)
@@ -410,7 +410,7 @@ namespace PrinoVex.Product.BKFRepair
                             ts.ExtractTo(msBkUpFile, TargetPath);
                         }
                     }
-                    if (node.Tag != null && ((TapesSection)node.Tag).Type != DataSetType.TYPE_SET && ((TapesSection)node.Tag).Type != 0)
+                    if (node.Tag != null && ((TapesSection)node.Tag).Type != DataSetType.Set && ((TapesSection)node.Tag).Type != 0)
                     {
                         foreach (TapesSection infoNode in ((TapesSection)node.Tag).Children)
                         {
@@ -434,7 +434,7 @@ namespace PrinoVex.Product.BKFRepair
             {
                 OperationMode = "SAVE";
                 TapesSection ts = treeNode.Tag as TapesSection;
-                if (ts != null && (ts.Type == DataSetType.TYPE_FOLDER || ts.Type == DataSetType.TYPE_FILE))
+                if (ts != null && (ts.Type == DataSetType.Folder || ts.Type == DataSetType.File))
                 {
                     ts.FileSave += (OnFileSave);
                     ts.UpdatedFileCount += new TapesSection.OnUpdatedFileCount(OnUpdatedFileCount);
@@ -468,7 +468,7 @@ namespace PrinoVex.Product.BKFRepair
                 foreach (TapesSection volNode in CNode.Children[i].Children)
                 {
                     TreeNode tn = new TreeNode(volNode.Name.Substring(0, volNode.Name.Length - 1));
-                    if (volNode.Type == DataSetType.TYPE_VOLUME)
+                    if (volNode.Type == DataSetType.Volume)
                     {
                         tn.ImageIndex = 2;
                         tn.SelectedImageIndex = 2;
@@ -476,7 +476,7 @@ namespace PrinoVex.Product.BKFRepair
                         tn.Tag = volNode;
                         TNode.Nodes.Add(tn);
                     }
-                    else if (volNode.Type == DataSetType.TYPE_FOLDER)
+                    else if (volNode.Type == DataSetType.Folder)
                     {
                         tn.ImageIndex = 1;
                         tn.SelectedImageIndex = 4;
@@ -496,7 +496,7 @@ namespace PrinoVex.Product.BKFRepair
                 {
                     populateDeepFolder(childNode.Name, index, TNode, childNode);
                 }
-                else if (!folderData[index].Contains(childNode.Name + "\\") && childNode.Type == DataSetType.TYPE_FOLDER)
+                else if (!folderData[index].Contains(childNode.Name + "\\") && childNode.Type == DataSetType.Folder)
                 {
                     TreeNode tn = new TreeNode(childNode.Name);
                     tn.ImageIndex = 1;
@@ -652,7 +652,7 @@ namespace PrinoVex.Product.BKFRepair
         }
         void OnFileCountChange(int Count, TapesSection node)
         {
-            if (node.Type == DataSetType.TYPE_FILE)
+            if (node.Type == DataSetType.File)
             {
                 ulong FileSize = node.FileSize / 1024;
                 if (FileSize == 0)
@@ -826,7 +826,7 @@ namespace PrinoVex.Product.BKFRepair
                     break;
                 }
                 Application.DoEvents();
-                if (tSection.Type == DataSetType.TYPE_FILE)
+                if (tSection.Type == DataSetType.File)
                 {
                     fileCount++;
                     DataRow row = fileData.NewRow();
@@ -838,12 +838,12 @@ namespace PrinoVex.Product.BKFRepair
                     row["FileData"] = tSection;
                     fileData.Rows.Add(row);
                 }
-                else if (tSection.Type == DataSetType.TYPE_FOLDER && tSection.Name.Trim() == string.Empty)
+                else if (tSection.Type == DataSetType.Folder && tSection.Name.Trim() == string.Empty)
                 {
                     foreach (TapesSection childSection in tSection.Children)
                     {
                         Application.DoEvents();
-                        if (childSection.Type == DataSetType.TYPE_FILE)
+                        if (childSection.Type == DataSetType.File)
                         {
                             fileCount++;
                             DataRow row = fileData.NewRow();
@@ -1016,7 +1016,7 @@ namespace PrinoVex.Product.BKFRepair
                 {
                     FileGridView.Rows.RemoveAt(index);
                 }
-                    String Text_File_Name = Assembly.GetExecutingAssembly().Location.Substring(0, Assembly.GetExecutingAssembly().Location.LastIndexOf('\\')) + "\\blank.htm";
+                    String Text_File_Name = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\blank.htm";
                 }
                 tvBackupFolderHierarchy.Nodes.Clear();
             }
@@ -1338,10 +1338,10 @@ namespace PrinoVex.Product.BKFRepair
             try
             {
                 TapesSection ts = treeNode.Tag as TapesSection;
-                if(ts != null && ts.Type  == DataSetType.TYPE_VOLUME)
+                if(ts != null && ts.Type  == DataSetType.Volume)
                     pathToSave = ts.Name + "\\";
                 
-                if (ts != null && (ts.Type == DataSetType.TYPE_FOLDER || ts.Type == DataSetType.TYPE_FILE))
+                if (ts != null && (ts.Type == DataSetType.Folder || ts.Type == DataSetType.File))
                 {
                     ts.FileSave += (OnFileSave);
                     ts.ExtractTo(msBkUpFile,pathToSave);
@@ -1496,7 +1496,7 @@ namespace PrinoVex.Product.BKFRepair
                     TargetDirectory = TargetPath;
                     if (node.Tag != null)
                     {
-                        if (((TapesSection)node.Tag).Type != DataSetType.TYPE_SET && ((TapesSection)node.Tag).Type != 0)
+                        if (((TapesSection)node.Tag).Type != DataSetType.Set && ((TapesSection)node.Tag).Type != 0)
                         {
                             foreach (TapesSection infoNode in ((TapesSection)node.Tag).Children)
                             {
