@@ -104,7 +104,7 @@ namespace PrinoVex.Product.BKFRepair
                 foreach (TapesSection child in Children)
                     fileCount = child.ExtractTo(bkf, folder, save, updated, fileCount);
             }
-            Processed = !StopSaving;
+            Processed = !StopSaving; // a node whose extraction was stopped is not done
             return fileCount;
         }
     }
