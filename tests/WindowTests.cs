@@ -66,6 +66,7 @@ namespace BKFRecovery.Tests
             f.GetType().GetField("machineNode", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(f, machineNode);
             Tree(f).Nodes.Add(machineNode);
             Call(f, "openBackUpFile", archive, machineNode);
+            machineNode.Tag = machineNode.Nodes[0].Tag;
             return machineNode;
         }
 
@@ -114,7 +115,7 @@ namespace BKFRecovery.Tests
             Assert.Equal(ReaderTests.Content(300, 1), File.ReadAllBytes(Path.Combine(dir, "folder", "Documents", "a.txt")));
             Assert.Equal(ReaderTests.Content(7, 3), File.ReadAllBytes(Path.Combine(dir, "folder", "Documents", "Old", "c.txt")));
 
-            BKFRepair second = Start(), third = Start();
+            BKFRepair second = Start(), third = Start(), fourth = Start();
             machine = Load(second);
             Call(second, "saveRootNodeData", machine.Nodes[0], Path.Combine(dir, "set"));
             Assert.Equal(ReaderTests.Content(5000, 2), File.ReadAllBytes(Path.Combine(dir, "set", "C_", "Documents", "b.bin")));
@@ -124,6 +125,10 @@ namespace BKFRecovery.Tests
             Call(third, "saveSelectedNode", machine, Path.Combine(dir, "checked"));
             Assert.Equal(ReaderTests.Content(5000, 2), File.ReadAllBytes(Path.Combine(dir, "checked", "C:", "Documents", "b.bin")));
             Assert.Equal(ReaderTests.Content(7, 3), File.ReadAllBytes(Path.Combine(dir, "checked", "C:", "Documents", "Old", "c.txt")));
+
+            machine = Load(fourth);
+            Call(fourth, "saveRootNodeData", machine, Path.Combine(dir, "machine"));
+            Assert.Equal(ReaderTests.Content(300, 1), File.ReadAllBytes(Path.Combine(dir, "machine", "Set-0", "C_", "Documents", "a.txt")));
         }
 
         [Fact]

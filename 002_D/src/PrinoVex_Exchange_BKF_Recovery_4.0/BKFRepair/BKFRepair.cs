@@ -635,6 +635,7 @@ namespace PrinoVex.Product.BKFRepair
                 tNode = new TreeNode("Set::" + count.ToString() + " " + node.MediaName);
             }
             tNode.ContextMenuStrip = ContextMenu_TreeRootPopup;
+            tNode.Tag = node;
             tNode.ImageIndex = 0;
             tNode.SelectedImageIndex = 0;
             tvBackupFolderHierarchy.Nodes[0].Nodes.Add(tNode);
