@@ -90,6 +90,22 @@ namespace BKFRecovery.Tests
             Assert.Equal(new ulong[] { 300, 5000 }, volume.Children[0].Children.Select(f => f.FileSize));
             Assert.Equal(DataSetType.File, volume.Children[1].Children.Single().Type);
             Assert.Equal(7UL, volume.Children[1].Children.Single().FileSize);
+
+            // A file of small 64-bit numbers: the search for what follows it is not thrown past the next file.
+            byte[] counters = new byte[8000];
+            for (int i = 0; i < 1000; i++)
+                BitConverter.GetBytes((long)i).CopyTo(counters, i * 8);
+            tape = Read(new SampleArchive().Set(1, "S").Volume("C:").Folder("F").File("a.db", counters).File("b.txt", Content(50, 4)).ToArray());
+            Assert.Equal(new[] { "a.db", "b.txt" }, Names(tape.Children[0].Children[0].Children[0]));
+
+            // Block by block: MoveToNextBlock after the tape header leaves the reader at the set.
+            string path = Path.Combine(dir, "blocks.bkf");
+            File.WriteAllBytes(path, archive);
+            using (var stream = new NTBackupStream(path))
+            {
+                stream.ReadDBLK().MoveToNextBlock(stream);
+                Assert.IsType<BODataSetBlock>(stream.ReadDBLK());
+            }
         }
 
         [Fact]
@@ -127,6 +143,20 @@ namespace BKFRecovery.Tests
             folder.CreateFolder = false;
             folder.ExtractTo(last, Path.Combine(dir, "again"));
             Assert.Equal(small, File.ReadAllBytes(Path.Combine(dir, "again", "small.dat")));
+
+            // A file that can't be written fails the extraction, and is not reported as saved.
+            folder.Processed = false;
+            folder.Children.ForEach(f => f.Processed = false);
+            Directory.CreateDirectory(Path.Combine(dir, "blocked", "small.dat"));
+            saved.Clear();
+            Assert.Throws<UnauthorizedAccessException>(() => folder.ExtractTo(last, Path.Combine(dir, "blocked")));
+            Assert.Equal(new[] { "big.dat" }, saved);
+
+            // A folder name from the archive that climbs out of the chosen folder is refused.
+            TapesSection volume = Read(new SampleArchive().Set(1, "S").Volume("C:").Folder("..\\..\\escaped")
+                .File("x.txt", Content(5, 13)).ToArray()).Children[0].Children[0];
+            Assert.Throws<IOException>(() => volume.ExtractTo(last, Path.Combine(dir, "target")));
+            Assert.False(Directory.Exists(Path.Combine(dir, "escaped")));
         }
 
         [Fact]
@@ -140,6 +170,24 @@ namespace BKFRecovery.Tests
             Assert.Equal(new[] { "First", "Second" }, Names(volume));
             Assert.Equal(new[] { "two.txt" }, Names(volume.Children[1]));
             Assert.True(GlobalData.Corrupted);
+
+            // Entries whose name length byte is damaged, to 0 and to 1: each is left out, and reading goes on.
+            byte[] archive = new SampleArchive().Set(1, "S").Volume("C:").Folder("F").File("a.txt", Content(10, 1))
+                .File("nameless", Content(10, 2)).File("b.txt", Content(10, 3)).File("broken", Content(10, 4)).File("c.txt", Content(10, 5)).ToArray();
+            SetNameLength(archive, 2, 0);
+            SetNameLength(archive, 4, 1);
+            Assert.Equal(new[] { "a.txt", "b.txt", "c.txt" }, Names(Read(archive).Children[0].Children[0].Children[0]));
+        }
+
+        // Sets the name length byte of the archive's n-th file entry (from 1).
+        private static void SetNameLength(byte[] archive, int n, byte length)
+        {
+            for (int i = 0; i < archive.Length; i++)
+                if (archive[i] == 'E' && archive[i + 1] == 'T' && archive[i + 2] == 'E' && archive[i + 3] == 'D' && --n == 0)
+                {
+                    archive[i + 22] = length;
+                    return;
+                }
         }
 
         [Fact]
@@ -167,6 +215,11 @@ namespace BKFRecovery.Tests
             Assert.Equal(new[] { "Set-0", "Set-1" }, Names(tape));
             Assert.Equal(new[] { "E: " }, Names(tape.Children[1]));
             Assert.Equal(new[] { "t.txt" }, Names(tape.Children[1].Children[0].Children[0]));
+
+            // The second set in the latter half of an archive under 2 MiB: the search for sets ends.
+            tape = Read(new SampleArchive().Set(1, "Monday").Volume("C:").Folder("Mon").File("m.txt", Content(200000, 11))
+                .Set(2, "Tuesday").Volume("E:").Folder("Tue").File("t.txt", Content(30, 12)).ToArray());
+            Assert.Equal(new[] { "Set-0", "Set-1" }, Names(tape));
         }
 
         [Fact]
@@ -176,6 +229,12 @@ namespace BKFRecovery.Tests
             BKFFile bkf = Open(text);
 
             Assert.Throws<NullReferenceException>(() => bkf.ReadBKFFile());
+
+            // An archive with its media header and no set lists nothing.
+            Assert.Empty(Read(new SampleArchive().ToArray()).Children);
+
+            // A BKFFile with no file open (as one is whose file could not be opened) closes, as its finalizer does.
+            new BKFFile().Close();
         }
 
         [Fact]

@@ -186,25 +186,25 @@ namespace PrinoVex.Product.BKFRepair
                             tempIndex4 = 4096 + 1;
                             tempBufferString = Encoding.ASCII.GetString(tempBytes);
                             if (tempBufferString.Contains("\0\0ETED\0\0"))
-                                tempIndex4 = tempBufferString.IndexOf("ETED");
+                                tempIndex4 = tempBufferString.IndexOf("\0\0ETED\0\0", StringComparison.Ordinal) + 2;
                             if (tempBufferString.Contains("\0\0VOLB\0\0"))
                             {
-                                tempIndex3 = tempBufferString.IndexOf("VOLB");
+                                tempIndex3 = tempBufferString.IndexOf("\0\0VOLB\0\0", StringComparison.Ordinal) + 2;
                                 tempIndex4 = Math.Min(tempIndex4, tempIndex3);
                             }
                             if (tempBufferString.Contains("\0\0DIRB\0\0"))
                             {
-                                tempIndex2 = tempBufferString.IndexOf("DIRB");
+                                tempIndex2 = tempBufferString.IndexOf("\0\0DIRB\0\0", StringComparison.Ordinal) + 2;
                                 tempIndex4 = Math.Min(tempIndex4, tempIndex2);
                             }
                             if (tempBufferString.Contains("\0\0SSET\0\0"))
                             {
-                                tempIndex1 = tempBufferString.IndexOf("SSET");
+                                tempIndex1 = tempBufferString.IndexOf("\0\0SSET\0\0", StringComparison.Ordinal) + 2;
                                 tempIndex4 = Math.Min(tempIndex4, tempIndex1);
                             }
                             if (tempBufferString.Contains("\0\0SFMB\0\0"))
                             {
-                                tempIndex1 = tempBufferString.IndexOf("SFMB");
+                                tempIndex1 = tempBufferString.IndexOf("\0\0SFMB\0\0", StringComparison.Ordinal) + 2;
                                 tempIndex4 = Math.Min(tempIndex4, tempIndex1);
                             }
 
@@ -216,7 +216,7 @@ namespace PrinoVex.Product.BKFRepair
                                 break;
                             }
 
-                            this.BaseStream.Seek(-3, SeekOrigin.Current);
+                            this.BaseStream.Seek(-7, SeekOrigin.Current); // a tag with its four NULs may lie across two reads
                             this.BaseStream.Read(tempBytes, 0, 4096);
 
                             if (PercentDone != null)
@@ -230,7 +230,7 @@ namespace PrinoVex.Product.BKFRepair
                         }
                         catch (Exception ex)
                         {
-                            return DataSetBlockType.MTF_DIRB;
+                            throw;
                         }
                     }
 
@@ -594,10 +594,10 @@ namespace PrinoVex.Product.BKFRepair
             Int64 Limit = 0;
             Int64 BytesLeft = 0;
             Int64 AddSize = 0;
+            System.IO.FileStream fs = null;
 
             try
             {
-                System.IO.FileStream fs = null;
                 fs = new System.IO.FileStream(TargetPath + FileName, System.IO.FileMode.Create, System.IO.FileAccess.Write);
 
                 UInt64 DividendLimit = 1048576;
@@ -633,6 +633,9 @@ namespace PrinoVex.Product.BKFRepair
             }
             catch
             {
+                if (fs != null)
+                    fs.Close();
+                throw;
             }
             if (!GlobalData.Corrupted)
             {

@@ -184,7 +184,7 @@ namespace PrinoVex.Product.BKFRepair
         /// <param name="Reader"></param>
         public void MoveToNextBlock(NTBackupStream Reader)
         {
-            Reader.BaseStream.Seek(0, SeekOrigin.End);
+            Reader.PeekNextBlockType();
         }
         // Can call from file block
         /// <summary>
@@ -360,7 +360,7 @@ namespace PrinoVex.Product.BKFRepair
             FormatLogicalAddress = Reader.ReadUInt32();
             ReservedMBC = Reader.ReadUInt16();
             int Len = Reader.ReadByte();
-            OffsetToFirstEvent = Convert.ToInt64(DisplayableSize) + 4; // past the entry's own ETED
+            OffsetToFirstEvent = 4; // past the entry's own ETED: the search for its next event starts before its data, not inside it
             Reserved1 = Reader.ReadUInt16();
             ulong MaxFileSize = 1024 * 1024 * 1024;
             Reserved2 = Reader.ReadByte();
@@ -401,8 +401,11 @@ namespace PrinoVex.Product.BKFRepair
             Reserved1 = Reader.ReadUInt16();
             Reserved2 = Reader.ReadByte();
 
-            FileName = Reader.ReadString(Reader.BaseStream.Position, Len - 2);
-            FileName = FileName.Substring(FileName.LastIndexOf('\\') + 1);
+            if (Len != 0)
+            {
+                FileName = Reader.ReadString(Reader.BaseStream.Position, Len - 2);
+                FileName = FileName.Substring(FileName.LastIndexOf('\\') + 1);
+            }
 
             GlobalData.Corrupted = true;
             ReadFileStream(Reader,TargetPath, FileName, FileSave);

@@ -184,9 +184,9 @@ namespace PrinoVex.Product.BKFRepair
                             if (strBuffer.Contains("SSET"))
                                 lngSSETIndex = strBuffer.IndexOf("SSET");
 
-                            if (lngSSETIndex >= 0 && lngSSETIndex < (int)(TotalSize - buffLeng + 1))
+                            if (lngSSETIndex >= 0 && lngSSETIndex < bufBlock + 1)
                             {
-                                ldata.mStream.BaseStream.Seek(-((int)(TotalSize - buffLeng) - lngSSETIndex), SeekOrigin.Current);
+                                ldata.mStream.BaseStream.Seek(-(bufBlock - lngSSETIndex), SeekOrigin.Current);
                                 cursorPos = ldata.mStream.BaseStream.Position;
 
                                 DataSetBlockType blockType = (DataSetBlockType)ldata.mStream.ReadUInt32();
@@ -207,7 +207,7 @@ namespace PrinoVex.Product.BKFRepair
 
                                 buffLeng = (ulong)ldata.mStream.BaseStream.Position;
                             }
-                            if (lngSSETIndex >= 0 && lngSSETIndex < (int)(TotalSize - buffLeng + 1))
+                            if (lngSSETIndex >= 0 && lngSSETIndex < bufBlock + 1)
                             {
                                 indexVal = lngSSETIndex + 4;
                                 string tmpString = strBuffer.Substring((int)indexVal);
@@ -463,6 +463,7 @@ namespace PrinoVex.Product.BKFRepair
                         foundSSET = false;
                     break;
                 }
+                TotalDone = (ulong)mStream.BaseStream.Position;
             }
 
 
@@ -518,6 +519,8 @@ namespace PrinoVex.Product.BKFRepair
                                 catch (Exception ex)
                                 {
                                     WriteLog(ex.Message);
+                                    blockType = mStream.PeekNextBlockType(); // the unreadable block is skipped, not its predecessor read again
+                                    continue;
                                 }
 
                                 newSet = null;
@@ -580,6 +583,8 @@ namespace PrinoVex.Product.BKFRepair
 
                                             if ((Block2.DIRBAttributes & EDIRBAttributes.DIRB_PATH_IN_STREAM_BIT) != 0)
                                             {
+                                                if (volume == null)
+                                                    volume = RecoveredVolume(set, ref file);
                                                 foreach (NTBackupDataStream stream in Block2.Streams)
                                                 {
                                                     if (stream.Header.StreamID == "PNAM")
@@ -660,7 +665,7 @@ namespace PrinoVex.Product.BKFRepair
                                             FileBlock Block2 = (FileBlock)blockData;
                                             newSet = null;
 
-                                            if (Block2.FileName.StartsWith("true "))
+                                            if (Block2.FileName == null || Block2.FileName.StartsWith("true "))
                                             {
                                                 break;
                                             }
@@ -738,6 +743,16 @@ namespace PrinoVex.Product.BKFRepair
                                                         {
                                                             UnicodeEncoding filename = new UnicodeEncoding();
                                                             string fileName = filename.GetString(stream.Data);
+                                                            if (folder == null)
+                                                            {
+                                                                if (volume == null)
+                                                                    volume = RecoveredVolume(set, ref file);
+                                                                folder = volume.AddFolder("Recovered Dir " + FolderCount.ToString() + " ", blockData.StartPosition);
+                                                                folder.MediaName = MediaName;
+                                                                FolderCount++;
+                                                                if (FolderCountChange != null)
+                                                                    FolderCountChange(FolderCount, folder);
+                                                            }
                                                             newSet = folder.AddFile(fileName,
                                                             blockData.StartPosition, Block2.DisplayableSize, Block2.LastModificationDate);
                                                             newSet.BackupDate = Block2.BackupDate;
@@ -875,9 +890,36 @@ namespace PrinoVex.Product.BKFRepair
                         }
                     }
                     loopcount++;
+                    if (StopLoading || (PartialScanValue > 0 && percentDone >= PartialScanValue))
+                        break;
                 }
             }
             return set;
+        }
+
+        /// <summary>
+        /// The volume for a block that comes before any volume block: a recovered volume, in a recovered set
+        /// when no set block came before it either.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private TapesSection RecoveredVolume(TapesSection set, ref TapesSection file)
+        {
+            if (file == null)
+            {
+                file = set.AddSet("Recovered Set" + setCount.ToString() + " -  ", 0);
+                file.Name = "Set-" + setCount.ToString();
+                file.MediaName = MediaName;
+                if (SetCountChange != null)
+                    SetCountChange(setCount, file);
+                setCount++;
+            }
+            TapesSection volume = file.AddVolume("Recovered Volume " + VolumeCount.ToString() + " ", 0);
+            volume.MediaName = MediaName;
+            WriteLog("Volume::Recovered Volume");
+            VolumeCount++;
+            if (VolumeCountChange != null)
+                VolumeCountChange(VolumeCount, volume);
+            return volume;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -906,7 +948,8 @@ namespace PrinoVex.Product.BKFRepair
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Close()
         {
-            mStream.Close();
+            if (mStream != null)
+                mStream.Close();
         }
 
         /// <summary>

@@ -89,6 +89,7 @@ namespace PrinoVex.Product.BKFRepair
                 return fileCount;
             if (Type == DataSetType.File)
             {
+                PathInside(TargetPath, Name);
                 bkf.Stream.BaseStream.Position = StartPosition;
                 bkf.Stream.ReadFileDBLK(TargetPath + "\\", save);
                 fileCount++;
@@ -99,13 +100,24 @@ namespace PrinoVex.Product.BKFRepair
             }
             else
             {
-                string folder = CreateFolder ? TargetPath + "\\" + Name.Trim().Replace(':', '_') : TargetPath;
+                string folder = CreateFolder ? PathInside(TargetPath, Name.Trim().Replace(':', '_')) : TargetPath;
                 Directory.CreateDirectory(folder);
                 foreach (TapesSection child in Children)
                     fileCount = child.ExtractTo(bkf, folder, save, updated, fileCount);
             }
             Processed = !StopSaving; // a node whose extraction was stopped is not done
             return fileCount;
+        }
+
+        /// <summary>
+        /// TargetPath\name, refused when a name from the archive (a ".." part, say) would put it outside TargetPath.
+        /// </summary>
+        public static string PathInside(string TargetPath, string name)
+        {
+            string path = TargetPath + "\\" + name;
+            if (!Path.GetFullPath(path + "\\").StartsWith(Path.GetFullPath(TargetPath + "\\"), StringComparison.Ordinal))
+                throw new IOException("\"" + name + "\" would be written outside " + TargetPath + ".");
+            return path;
         }
     }
 }
