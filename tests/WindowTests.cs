@@ -111,6 +111,9 @@ namespace BKFRecovery.Tests
         public void Extraction_behind_the_demo_check_writes_the_files()
         {
             TreeNode machine = Load(form);
+            // Into a file, not a folder: the failure is passed on to the command, which shows it, not "done".
+            Exception failure = Assert.Throws<TargetInvocationException>(() => Call(form, "saveFolderNodeData", Find(machine, "Documents"), archive));
+            Assert.IsType<IOException>(failure.InnerException);
             Call(form, "saveFolderNodeData", Find(machine, "Documents"), Path.Combine(dir, "folder"));
             Assert.Equal(ReaderTests.Content(300, 1), File.ReadAllBytes(Path.Combine(dir, "folder", "Documents", "a.txt")));
             Assert.Equal(ReaderTests.Content(7, 3), File.ReadAllBytes(Path.Combine(dir, "folder", "Documents", "Old", "c.txt")));
@@ -121,7 +124,8 @@ namespace BKFRecovery.Tests
             Assert.Equal(ReaderTests.Content(5000, 2), File.ReadAllBytes(Path.Combine(dir, "set", "C_", "Documents", "b.bin")));
 
             machine = Load(third);
-            Find(machine, "C:").Checked = true;
+            Find(machine, "Old").Checked = true;
+            Find(machine, "C:").Checked = true; // checks all below it, Old included
             Call(third, "saveSelectedNode", machine, Path.Combine(dir, "checked"));
             Assert.Equal(ReaderTests.Content(5000, 2), File.ReadAllBytes(Path.Combine(dir, "checked", "C:", "Documents", "b.bin")));
             Assert.Equal(ReaderTests.Content(7, 3), File.ReadAllBytes(Path.Combine(dir, "checked", "C:", "Documents", "Old", "c.txt")));
@@ -158,6 +162,8 @@ namespace BKFRecovery.Tests
                 BKFRepair second = Start();
                 object again = Activator.CreateInstance(serializeData, archive);
                 Assert.True((bool)serializeData.GetMethod("CheckScanedFiles").Invoke(again, null));
+                object sameName = Activator.CreateInstance(serializeData, Path.Combine(dir, "other", "nightly.bkf"));
+                Assert.False((bool)serializeData.GetMethod("CheckScanedFiles").Invoke(sameName, null));
                 serializeData.GetMethod("DeserializeTreeView").Invoke(again, new object[] { Tree(second), scanFile });
                 second.GetType().GetField("msBkUpFile", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(second, new BKFFile(archive));
 

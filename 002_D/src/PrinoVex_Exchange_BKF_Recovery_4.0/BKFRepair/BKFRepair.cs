@@ -196,7 +196,7 @@ namespace PrinoVex.Product.BKFRepair
             TreeNode tn = null;
             foreach (TreeNode tnode in tvBackupFolderHierarchy.Nodes[0].Nodes[SetCount].Nodes)
             {
-                if (tvBackupFolderHierarchy.Nodes[0].Nodes[SetCount].Nodes[0].Text == volNode.Name.Substring(0, volNode.Name.Length - 1))
+                if (tnode.Text == volNode.Name.Substring(0, volNode.Name.Length - 1))
                 {
                     tn = tnode;
                     break;
@@ -238,7 +238,7 @@ namespace PrinoVex.Product.BKFRepair
 
                     GlobalData.StopProcessing = false;
 
-                    SerializeData serData = new SerializeData(browseFileDialog.FileName.Substring(browseFileDialog.FileName.LastIndexOf('\\') + 1));
+                    SerializeData serData = new SerializeData(browseFileDialog.FileName);
                     bool hasBkFFileScanned = false;
                     if(serData.CheckScanedFiles())
                     {
@@ -264,6 +264,7 @@ namespace PrinoVex.Product.BKFRepair
                             msBkUpFile.FileCountChange += new BKFFile.OnFileCountChange(OnFileCountChange);
                             msBkUpFile.AnalysingSet += (OnAnalysingSet);
                             msBkUpFile.RefreshUI += new BKFFile.OnRefreshUI(OnRefreshUI);
+                            NTBackupFileDataStream.RefreshUI -= new NTBackupFileDataStream.OnRefreshUI(NTBackupFileDataStream_RefreshUI);
                             NTBackupFileDataStream.RefreshUI += new NTBackupFileDataStream.OnRefreshUI(NTBackupFileDataStream_RefreshUI);
                             hasBkFFileScanned = true;
                             statusPanel.Visible = false;
@@ -283,17 +284,19 @@ namespace PrinoVex.Product.BKFRepair
                         tvBackupFolderHierarchy.Nodes.Add(machineNode);
                         openBackUpFile(browseFileDialog.FileName, tvBackupFolderHierarchy.Nodes[0]);
 
-                        serData = new SerializeData(browseFileDialog.FileName.Substring(browseFileDialog.FileName.LastIndexOf('\\') + 1));
+                        serData = new SerializeData(browseFileDialog.FileName);
                         serData.SerializeTreeView(tvBackupFolderHierarchy);
                         machineNode.Tag = machineNode.Nodes[0].Tag;
                     }                    
                     enableButtons();
                 }
-                catch (Exception)
+                catch (Exception exp)
                 { 
                     loadProgress.Value = 100;
                     loadProgress.Visible = false;
-                    CollapseChildNode(); 
+                    if (tvBackupFolderHierarchy.Nodes.Count > NodeCount)
+                        CollapseChildNode(); 
+                    MessageBox.Show(exp.Message);
                 }
            
         }
@@ -405,7 +408,9 @@ namespace PrinoVex.Product.BKFRepair
                         TapesSection ts = childNode.Tag as TapesSection;
                         if (ts != null)
                         {
+                            ts.UpdatedFileCount -= new TapesSection.OnUpdatedFileCount(OnUpdatedFileCount);
                             ts.UpdatedFileCount += new TapesSection.OnUpdatedFileCount(OnUpdatedFileCount);
+                            ts.FileSave -= (OnFileSave);
                             ts.FileSave += (OnFileSave);
                             ts.ExtractTo(msBkUpFile, TargetPath);
                         }
@@ -414,6 +419,7 @@ namespace PrinoVex.Product.BKFRepair
                     {
                         foreach (TapesSection infoNode in ((TapesSection)node.Tag).Children)
                         {
+                            infoNode.FileSave -= (OnFileSave);
                             infoNode.FileSave += (OnFileSave);
                             infoNode.ExtractTo(msBkUpFile, TargetPath);
                         }
@@ -426,6 +432,7 @@ namespace PrinoVex.Product.BKFRepair
             catch (Exception)
             {
                 closeSaveWindow();
+                throw;
             }
         }
         private void saveFolderNodeData(TreeNode treeNode, string TargetPath)
@@ -436,7 +443,9 @@ namespace PrinoVex.Product.BKFRepair
                 TapesSection ts = treeNode.Tag as TapesSection;
                 if (ts != null && (ts.Type == DataSetType.Folder || ts.Type == DataSetType.File))
                 {
+                    ts.FileSave -= (OnFileSave);
                     ts.FileSave += (OnFileSave);
+                    ts.UpdatedFileCount -= new TapesSection.OnUpdatedFileCount(OnUpdatedFileCount);
                     ts.UpdatedFileCount += new TapesSection.OnUpdatedFileCount(OnUpdatedFileCount);
                     ts.ExtractTo(msBkUpFile, TargetPath);
                 }
@@ -448,6 +457,7 @@ namespace PrinoVex.Product.BKFRepair
             catch (Exception)
             {
                 closeSaveWindow();
+                throw;
             }
         }
         private void showSaveWindow()
@@ -536,6 +546,7 @@ namespace PrinoVex.Product.BKFRepair
             msBkUpFile.FileCountChange += new BKFFile.OnFileCountChange(OnFileCountChange);
             msBkUpFile.AnalysingSet += new BKFFile.OnAnalysisingSet(OnAnalysingSet);
             msBkUpFile.RefreshUI += new BKFFile.OnRefreshUI(OnRefreshUI);
+            NTBackupFileDataStream.RefreshUI -= new NTBackupFileDataStream.OnRefreshUI(NTBackupFileDataStream_RefreshUI);
             NTBackupFileDataStream.RefreshUI += new NTBackupFileDataStream.OnRefreshUI(NTBackupFileDataStream_RefreshUI);
             if (partialScan > 0)
                 msBkUpFile.PartialScanValue = (partialScan);
@@ -576,7 +587,7 @@ namespace PrinoVex.Product.BKFRepair
             
             foreach (TreeNode tNode in selectedNode.Nodes)
             {
-                tNode.Checked = !tNode.Checked;
+                tNode.Checked = selectedNode.Checked;
                 if (tNode.Nodes.Count > 0)
                     checkAllChildNode(tNode);
             }
@@ -773,7 +784,9 @@ namespace PrinoVex.Product.BKFRepair
                     TapesSection FileData = row.Cells["FileData"].Value as TapesSection;
                     System.DateTime CreationTime = (System.DateTime)row.Cells[3].Value;
                     FileData.Processed = false;
+                    FileData.FileSave -= new TapesSection.OnSave(OnFileSave);
                     FileData.FileSave += new TapesSection.OnSave(OnFileSave);
+                    FileData.UpdatedFileCount -= new TapesSection.OnUpdatedFileCount(OnUpdatedFileCount);
                     FileData.UpdatedFileCount += new TapesSection.OnUpdatedFileCount(OnUpdatedFileCount);
                     FileData.ExtractTo(msBkUpFile, TargetPath);
                     File.SetCreationTime(TargetPath + @"\" + FileData.Name, FileData.CreationDate);
@@ -785,12 +798,12 @@ namespace PrinoVex.Product.BKFRepair
                 loadProgress.Dock = DockStyle.Fill;
                 ShowMessage("Extraction of file is done.");                
             }
-            catch (Exception)
+            catch (Exception exp)
             {
                 lblProgress.Visible = label1.Visible = true;
                 loadProgress.Dock = DockStyle.Fill;
                 closeSaveWindow();
-                ShowMessage("Extraction of file is done."); 
+                ShowMessage(exp.Message); 
             }
         }
         private string GetFormName()
@@ -940,10 +953,10 @@ namespace PrinoVex.Product.BKFRepair
                 ShowMessage("Extraction of file is done.");
                 lblProgress.Visible = label1.Visible = true;
             }
-            catch (Exception )
+            catch (Exception exp)
             {
                 closeSaveWindow();                
-                ShowMessage("Extraction of file is done."); 
+                ShowMessage(exp.Message); 
                 lblProgress.Visible = label1.Visible = true;
             }
         }
@@ -972,9 +985,10 @@ namespace PrinoVex.Product.BKFRepair
                 saveRootNodeData(tn, TargetPath);
                 ShowMessage("Extraction of file is done.");
             }
-            catch (Exception )
+            catch (Exception exp)
             {
                 closeSaveWindow();              
+                ShowMessage(exp.Message);
             }
         }        
         private void saveThread(object threadData)
@@ -1318,7 +1332,7 @@ namespace PrinoVex.Product.BKFRepair
                     showSaveWindow();
                     for (int i = 0; i <= SetCount; i++)
                     {
-                        foreach (TreeNode node in tvBackupFolderHierarchy.Nodes[0].Nodes[SetCount].Nodes)
+                        foreach (TreeNode node in tvBackupFolderHierarchy.Nodes[0].Nodes[i].Nodes)
                         {
                             saveFolderData(node, null);
                         }
@@ -1344,6 +1358,7 @@ namespace PrinoVex.Product.BKFRepair
                 
                 if (ts != null && (ts.Type == DataSetType.Folder || ts.Type == DataSetType.File))
                 {
+                    ts.FileSave -= (OnFileSave);
                     ts.FileSave += (OnFileSave);
                     ts.ExtractTo(msBkUpFile,pathToSave);
                 }
@@ -1412,9 +1427,16 @@ namespace PrinoVex.Product.BKFRepair
             if (dirPath.ShowDialog() != DialogResult.OK)
                 return;
             string TargetPath = dirPath.SelectedPath;
-            saveSelectedNode(tvBackupFolderHierarchy.Nodes[0], TargetPath);
-            GroupBox_FileView.Text = "Extracted Files (" + savedFileCount.ToString() + ")";
-            ShowMessage("Extraction of file is done.");
+            try
+            {
+                saveSelectedNode(tvBackupFolderHierarchy.Nodes[0], TargetPath);
+                GroupBox_FileView.Text = "Extracted Files (" + savedFileCount.ToString() + ")";
+                ShowMessage("Extraction of file is done.");
+            }
+            catch (Exception exp)
+            {
+                ShowMessage(exp.Message);
+            }
             savedFileCount = 0;
 
         }
@@ -1443,7 +1465,7 @@ namespace PrinoVex.Product.BKFRepair
                         sNode = sNode + sNodeTemp[childrenCount] + @"\";
                     }
 
-                    string TargetDirectory = TargetPath + @"\" + sNode;
+                    string TargetDirectory = TapesSection.PathInside(TargetPath, sNode);
                     if (!Directory.Exists(TargetDirectory))
                         Directory.CreateDirectory(TargetDirectory);
                     saveRootNodeDataEx(node, TargetDirectory);
@@ -1476,7 +1498,7 @@ namespace PrinoVex.Product.BKFRepair
                                 reconvertName = reconvertName.Replace(ch, '_');
                             }
                         }
-                        TargetDirectory = TargetPath + @"\" + reconvertName;
+                        TargetDirectory = TapesSection.PathInside(TargetPath, reconvertName);
 
                         if (!Directory.Exists(TargetDirectory))
                             Directory.CreateDirectory(TargetDirectory);
@@ -1486,7 +1508,9 @@ namespace PrinoVex.Product.BKFRepair
                         {
                             ts.CreateFolder = false;
                             ts.Processed = false;
+                            ts.UpdatedFileCount -= new TapesSection.OnUpdatedFileCount(OnUpdatedFileCount);
                             ts.UpdatedFileCount += new TapesSection.OnUpdatedFileCount(OnUpdatedFileCount);
+                            ts.FileSave -= (OnFileSave);
                             ts.FileSave += (OnFileSave);
                             ts.ExtractTo(msBkUpFile, TargetDirectory);
                         }
@@ -1503,6 +1527,7 @@ namespace PrinoVex.Product.BKFRepair
                             {
                                 infoNode.CreateFolder = false;
                                 infoNode.Processed = false;
+                                infoNode.FileSave -= (OnFileSave);
                                 infoNode.FileSave += (OnFileSave);
                                 infoNode.ExtractTo(msBkUpFile, TargetDirectory);
                             }
@@ -1516,6 +1541,7 @@ namespace PrinoVex.Product.BKFRepair
             catch (Exception)
             {
                 closeSaveWindow();
+                throw;
             }
         }
 

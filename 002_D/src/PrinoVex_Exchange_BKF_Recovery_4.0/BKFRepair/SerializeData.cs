@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Security.Cryptography;
+using System.Text;
 using System.Windows.Forms;
 
 namespace PrinoVex.Product.BKFRepair
@@ -19,7 +21,9 @@ namespace PrinoVex.Product.BKFRepair
         {
             string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "PrinoVex Exchange BKF Recovery");
             Directory.CreateDirectory(folder);
-            fileName = Path.Combine(folder, Path.GetFileName(bkfFileName) + ".scan");
+            // named after the archive and its whole path, so that an archive of the same name in another folder has a scan of its own
+            byte[] pathHash = new SHA256Managed().ComputeHash(Encoding.UTF8.GetBytes(Path.GetFullPath(bkfFileName)));
+            fileName = Path.Combine(folder, Path.GetFileName(bkfFileName) + "." + BitConverter.ToString(pathHash, 0, 8).Replace("-", "") + ".scan");
         }
 
         public bool CheckScanedFiles()
