@@ -286,7 +286,7 @@ namespace PrinoVex.Product.BKFRepair
             int percentDone = 0;
             WriteLog("   ReadBKFFile started");
             FilemarkBlock Filemark = null;
-            HeaderDescriptorBlock HeaderDescriptorBlockE = null;
+            HeaderDescriptorBlock headerBlock = null;
             mCancel = false;
 
             object Block = mStream.ReadDBLK();
@@ -294,12 +294,12 @@ namespace PrinoVex.Product.BKFRepair
 
             if (Block.GetType().ToString().Contains("HeaderDescriptorBlock"))
             {
-                HeaderDescriptorBlockE = (HeaderDescriptorBlock)Block;
-                string[] MediaNameSplit = HeaderDescriptorBlockE.MediaName.Split(' ');
-                DisplayMediaName = HeaderDescriptorBlockE.MediaName;
+                headerBlock = (HeaderDescriptorBlock)Block;
+                string[] MediaNameSplit = headerBlock.MediaName.Split(' ');
+                DisplayMediaName = headerBlock.MediaName;
 
-                MediaName = HeaderDescriptorBlockE.MediaName;
-                MediaCreatedOn = HeaderDescriptorBlockE.MediaDate;
+                MediaName = headerBlock.MediaName;
+                MediaCreatedOn = headerBlock.MediaDate;
             }
             else if (Block.GetType().ToString().Contains("FilemarkBlock"))
             {
@@ -313,15 +313,15 @@ namespace PrinoVex.Product.BKFRepair
                     Filemark = (FilemarkBlock)Block;
             }
 
-            TapesSection set = null;
-            if (HeaderDescriptorBlockE == null)
-                set = new TapesSection("Recovered Tape", DataSetType.Root, 0);
+            TapesSection tape = null;
+            if (headerBlock == null)
+                tape = new TapesSection("Recovered Tape", DataSetType.Root, 0);
             else
-                set = new TapesSection(HeaderDescriptorBlockE.MediaName, DataSetType.Root, 0);
+                tape = new TapesSection(headerBlock.MediaName, DataSetType.Root, 0);
 
             TapesSection volume = null;
             TapesSection folder = null;
-            TapesSection file = null;
+            TapesSection currentSet = null;
             long lastPos = mStream.BaseStream.Position;
 
             if (AnalysingSet != null)
@@ -354,7 +354,7 @@ namespace PrinoVex.Product.BKFRepair
             int loopcount = 0;
 
             DateTime latesModifiedDate = new DateTime();
-            DataSetBlockType bkronType = DataSetBlockType.MTF_SSET;
+            DataSetBlockType firstBlockType = DataSetBlockType.MTF_SSET;
             bool foundSSET = false;
 
             mStream.BaseStream.Seek(0, SeekOrigin.Begin);
@@ -387,7 +387,7 @@ namespace PrinoVex.Product.BKFRepair
                     mStream.BaseStream.Seek(-(bufBlock - curIndex), SeekOrigin.Current);
                     try
                     {
-                        bkronType = DataSetBlockType.MTF_DIRB;
+                        firstBlockType = DataSetBlockType.MTF_DIRB;
                         foundSSET = true;
                     }
                     catch (Exception p_exception)
@@ -404,7 +404,7 @@ namespace PrinoVex.Product.BKFRepair
                     try
                     {
                         if (vIndex < curIndex)
-                            bkronType = DataSetBlockType.MTF_VOLB;
+                            firstBlockType = DataSetBlockType.MTF_VOLB;
 
                         curIndex = Math.Min(curIndex, vIndex);
                         foundSSET = true;
@@ -423,7 +423,7 @@ namespace PrinoVex.Product.BKFRepair
                     try
                     {
                         if (eIndex < curIndex)
-                            bkronType = DataSetBlockType.MTF_FILE;
+                            firstBlockType = DataSetBlockType.MTF_FILE;
 
                         curIndex = Math.Min(curIndex, eIndex);
                         foundSSET = true;
@@ -442,7 +442,7 @@ namespace PrinoVex.Product.BKFRepair
                     try
                     {
                         if (sIndex < curIndex)
-                            bkronType = DataSetBlockType.MTF_SSET;
+                            firstBlockType = DataSetBlockType.MTF_SSET;
 
                         curIndex = Math.Min(curIndex, sIndex);
                         foundSSET = true;
@@ -481,7 +481,7 @@ namespace PrinoVex.Product.BKFRepair
 
                 if (foundSSET == true)
                 {
-                    blockType = bkronType;
+                    blockType = firstBlockType;
                     foundSSET = false;
                 }
 
@@ -528,12 +528,12 @@ namespace PrinoVex.Product.BKFRepair
                                 {
                                     case DataSetBlockType.MTF_SSET:
                                         {
-                                            BODataSetBlock Block2 = (BODataSetBlock)blockData;
-                                            MediaCreatedBy = Block2.UserName;
-                                            newSet = set.AddSet("Set: " + Block2.DataSetNumber.ToString() +
-                                                    " - " + Block2.DataSetName, blockData.StartPosition);
-                                            file = newSet;
-                                            WriteLog("MTF_SSET::" + Block2.DataSetName);
+                                            BODataSetBlock setBlock = (BODataSetBlock)blockData;
+                                            MediaCreatedBy = setBlock.UserName;
+                                            newSet = tape.AddSet("Set: " + setBlock.DataSetNumber.ToString() +
+                                                    " - " + setBlock.DataSetName, blockData.StartPosition);
+                                            currentSet = newSet;
+                                            WriteLog("MTF_SSET::" + setBlock.DataSetName);
 
                                             newSet.Name = "Set-" + setCount.ToString();
                                             newSet.MediaName = MediaName;
@@ -546,11 +546,11 @@ namespace PrinoVex.Product.BKFRepair
                                         }
                                     case DataSetBlockType.MTF_VOLB:
                                         {
-                                            VolumeBlock Block2 = (VolumeBlock)blockData;
-                                            if (file == null)
+                                            VolumeBlock volumeBlock = (VolumeBlock)blockData;
+                                            if (currentSet == null)
                                             {
-                                                newSet = set.AddSet("Recovered Set" + setCount.ToString() + " -  ", 0);
-                                                file = newSet;
+                                                newSet = tape.AddSet("Recovered Set" + setCount.ToString() + " -  ", 0);
+                                                currentSet = newSet;
                                                 newSet.Name = "Set-" + setCount.ToString();
                                                 newSet.MediaName = MediaName;
 
@@ -560,12 +560,12 @@ namespace PrinoVex.Product.BKFRepair
                                                 setCount++;
                                             }
 
-                                            newSet = file.AddVolume(Block2.DeviceName + " ",
+                                            newSet = currentSet.AddVolume(volumeBlock.DeviceName + " ",
                                                 blockData.StartPosition);
                                             volume = newSet;
                                             newSet.MediaName = MediaName;
 
-                                            WriteLog("Volume::" + Block2.DeviceName);
+                                            WriteLog("Volume::" + volumeBlock.DeviceName);
 
                                             VolumeCount++;
                                             if (VolumeCountChange != null)
@@ -575,21 +575,21 @@ namespace PrinoVex.Product.BKFRepair
                                         }
                                     case DataSetBlockType.MTF_DIRB:
                                         {
-                                            FolderBlock Block2 = null;
+                                            FolderBlock folderBlock = null;
                                             if (blockData.GetType().ToString().Contains("FolderBlock"))
-                                                Block2 = (FolderBlock)blockData;
+                                                folderBlock = (FolderBlock)blockData;
                                             else
                                                 break;
 
-                                            if ((Block2.DIRBAttributes & EDIRBAttributes.DIRB_PATH_IN_STREAM_BIT) != 0)
+                                            if ((folderBlock.DIRBAttributes & EDIRBAttributes.DIRB_PATH_IN_STREAM_BIT) != 0)
                                             {
                                                 if (volume == null)
-                                                    volume = RecoveredVolume(set, ref file);
-                                                foreach (NTBackupDataStream stream in Block2.Streams)
+                                                    volume = RecoveredVolume(tape, ref currentSet);
+                                                foreach (NTBackupDataStream stream in folderBlock.Streams)
                                                 {
                                                     if (stream.Header.StreamID == "PNAM")
                                                     {
-                                                        if (Block2.StringType == StringCodeType.ANSI)
+                                                        if (folderBlock.StringType == StringCodeType.ANSI)
                                                         {
                                                             ASCIIEncoding path = new ASCIIEncoding();
                                                             string fullpath = path.GetString(stream.Data);
@@ -598,7 +598,7 @@ namespace PrinoVex.Product.BKFRepair
                                                             newSet = volume.AddFolder(fullpath, blockData.StartPosition);
                                                             newSet.MediaName = MediaName;
                                                         }
-                                                        else if (Block2.StringType == StringCodeType.Unicode && stream.Data != null)
+                                                        else if (folderBlock.StringType == StringCodeType.Unicode && stream.Data != null)
                                                         {
                                                             UnicodeEncoding path = new UnicodeEncoding();
                                                             string fullpath = path.GetString(stream.Data);
@@ -616,10 +616,10 @@ namespace PrinoVex.Product.BKFRepair
                                             }
                                             else
                                             {
-                                                if (file == null)
+                                                if (currentSet == null)
                                                 {
-                                                    newSet = set.AddSet("Recovered Set" + setCount.ToString() + " -  ", 0);
-                                                    file = newSet;
+                                                    newSet = tape.AddSet("Recovered Set" + setCount.ToString() + " -  ", 0);
+                                                    currentSet = newSet;
                                                     newSet.Name = "Set-" + setCount.ToString();
                                                     newSet.MediaName = MediaName;
 
@@ -631,7 +631,7 @@ namespace PrinoVex.Product.BKFRepair
 
                                                 if (volume == null)
                                                 {
-                                                    newSet = file.AddVolume("Recovered Volume " + VolumeCount.ToString() + " ", 0);
+                                                    newSet = currentSet.AddVolume("Recovered Volume " + VolumeCount.ToString() + " ", 0);
                                                     volume = newSet;
                                                     newSet.MediaName = MediaName;
 
@@ -642,14 +642,14 @@ namespace PrinoVex.Product.BKFRepair
                                                         VolumeCountChange(VolumeCount, newSet);
 
                                                 }
-                                                if (Block2.DirectoryName.Length > 0)
-                                                    newSet = volume.AddFolder(Block2.DirectoryName.Substring(0,
-                                                        Block2.DirectoryName.Length - 1), blockData.StartPosition);
+                                                if (folderBlock.DirectoryName.Length > 0)
+                                                    newSet = volume.AddFolder(folderBlock.DirectoryName.Substring(0,
+                                                        folderBlock.DirectoryName.Length - 1), blockData.StartPosition);
                                                 else
                                                     newSet = volume.AddFolder("Recovered Folder " + FolderCount.ToString(), blockData.StartPosition);
                                                 newSet.MediaName = MediaName;
 
-                                                WriteLog("Folder::" + Block2.DirectoryName);
+                                                WriteLog("Folder::" + folderBlock.DirectoryName);
 
                                                 FolderCount++;
                                                 if (FolderCountChange != null)
@@ -662,34 +662,34 @@ namespace PrinoVex.Product.BKFRepair
                                         }
                                     case DataSetBlockType.MTF_FILE:
                                         {
-                                            FileBlock Block2 = (FileBlock)blockData;
+                                            FileBlock fileBlock = (FileBlock)blockData;
                                             newSet = null;
 
-                                            if (Block2.FileName == null || Block2.FileName.StartsWith("true "))
+                                            if (fileBlock.FileName == null || fileBlock.FileName.StartsWith("true "))
                                             {
                                                 break;
                                             }
 
 
-                                            if ((Block2.FileAttributes & EFileAttributes.FILE_NAME_IN_STREAM_BIT) != 0)
+                                            if ((fileBlock.FileAttributes & EFileAttributes.FILE_NAME_IN_STREAM_BIT) != 0)
                                             {
-                                                foreach (NTBackupDataStream stream in Block2.Streams)
+                                                foreach (NTBackupDataStream stream in fileBlock.Streams)
                                                 {
                                                     WriteLog(stream.Header.StreamID);
 
                                                     if (stream.Header.StreamID == "FNAM")
                                                     {
-                                                        if (Block2.StringType == StringCodeType.ANSI)
+                                                        if (fileBlock.StringType == StringCodeType.ANSI)
                                                         {
                                                             ASCIIEncoding filename = new ASCIIEncoding();
                                                             string fileName = filename.GetString(stream.Data);
 
                                                             if (folder == null)
                                                             {
-                                                                if (file == null)
+                                                                if (currentSet == null)
                                                                 {
-                                                                    newSet = set.AddSet("Recovered Set" + setCount.ToString() + " -  ", 0);
-                                                                    file = newSet;
+                                                                    newSet = tape.AddSet("Recovered Set" + setCount.ToString() + " -  ", 0);
+                                                                    currentSet = newSet;
                                                                     newSet.Name = "Set-" + setCount.ToString();
                                                                     newSet.MediaName = MediaName;
 
@@ -701,7 +701,7 @@ namespace PrinoVex.Product.BKFRepair
 
                                                                 if (volume == null)
                                                                 {
-                                                                    newSet = file.AddVolume("Recovered Volume " + VolumeCount.ToString() + " ", 0);
+                                                                    newSet = currentSet.AddVolume("Recovered Volume " + VolumeCount.ToString() + " ", 0);
                                                                     volume = newSet;
                                                                     newSet.MediaName = MediaName;
 
@@ -728,25 +728,25 @@ namespace PrinoVex.Product.BKFRepair
                                                             }
 
                                                             newSet = folder.AddFile(fileName,
-                                                            blockData.StartPosition, Block2.DisplayableSize, Block2.LastModificationDate);
+                                                            blockData.StartPosition, fileBlock.DisplayableSize, fileBlock.LastModificationDate);
                                                             newSet.MediaName = MediaName;
-                                                            newSet.BackupDate = Block2.BackupDate;
-                                                            newSet.CreationDate = Block2.CreationDate;
-                                                            newSet.FileAttributes = Block2.FileAttributes;
-                                                            newSet.LastAccessDate = Block2.LastAccessDate;
+                                                            newSet.BackupDate = fileBlock.BackupDate;
+                                                            newSet.CreationDate = fileBlock.CreationDate;
+                                                            newSet.FileAttributes = fileBlock.FileAttributes;
+                                                            newSet.LastAccessDate = fileBlock.LastAccessDate;
 
                                                             FileCount++;
                                                             if (FileCountChange != null)
                                                                 FileCountChange(FileCount, newSet);
                                                         }
-                                                        else if (Block2.StringType == StringCodeType.Unicode)
+                                                        else if (fileBlock.StringType == StringCodeType.Unicode)
                                                         {
                                                             UnicodeEncoding filename = new UnicodeEncoding();
                                                             string fileName = filename.GetString(stream.Data);
                                                             if (folder == null)
                                                             {
                                                                 if (volume == null)
-                                                                    volume = RecoveredVolume(set, ref file);
+                                                                    volume = RecoveredVolume(tape, ref currentSet);
                                                                 folder = volume.AddFolder("Recovered Dir " + FolderCount.ToString() + " ", blockData.StartPosition);
                                                                 folder.MediaName = MediaName;
                                                                 FolderCount++;
@@ -754,11 +754,11 @@ namespace PrinoVex.Product.BKFRepair
                                                                     FolderCountChange(FolderCount, folder);
                                                             }
                                                             newSet = folder.AddFile(fileName,
-                                                            blockData.StartPosition, Block2.DisplayableSize, Block2.LastModificationDate);
-                                                            newSet.BackupDate = Block2.BackupDate;
-                                                            newSet.CreationDate = Block2.CreationDate;
-                                                            newSet.FileAttributes = Block2.FileAttributes;
-                                                            newSet.LastAccessDate = Block2.LastAccessDate;
+                                                            blockData.StartPosition, fileBlock.DisplayableSize, fileBlock.LastModificationDate);
+                                                            newSet.BackupDate = fileBlock.BackupDate;
+                                                            newSet.CreationDate = fileBlock.CreationDate;
+                                                            newSet.FileAttributes = fileBlock.FileAttributes;
+                                                            newSet.LastAccessDate = fileBlock.LastAccessDate;
                                                             newSet.MediaName = MediaName;
 
                                                             FileCount++;
@@ -773,14 +773,14 @@ namespace PrinoVex.Product.BKFRepair
                                             }
                                             else
                                             {
-                                                WriteLog("File::" + Block2.FileName);
+                                                WriteLog("File::" + fileBlock.FileName);
 
                                                 if (folder == null)
                                                 {
-                                                    if (file == null)
+                                                    if (currentSet == null)
                                                     {
-                                                        newSet = set.AddSet("Recovered Set" + setCount.ToString() + " -  ", 0);
-                                                        file = newSet;
+                                                        newSet = tape.AddSet("Recovered Set" + setCount.ToString() + " -  ", 0);
+                                                        currentSet = newSet;
                                                         newSet.Name = "Set-" + setCount.ToString();
                                                         newSet.MediaName = MediaName;
 
@@ -792,7 +792,7 @@ namespace PrinoVex.Product.BKFRepair
 
                                                     if (volume == null)
                                                     {
-                                                        newSet = file.AddVolume("Recovered Volume ",
+                                                        newSet = currentSet.AddVolume("Recovered Volume ",
                                                             blockData.StartPosition);
                                                         volume = newSet;
                                                         newSet.MediaName = MediaName;
@@ -814,14 +814,14 @@ namespace PrinoVex.Product.BKFRepair
                                                             FolderCountChange(FolderCount, folder);
                                                 }
 
-                                                newSet = folder.AddFile(Block2.FileName,
+                                                newSet = folder.AddFile(fileBlock.FileName,
                                                     blockData.StartPosition,
-                                                    Block2.DisplayableSize, Block2.LastModificationDate);
+                                                    fileBlock.DisplayableSize, fileBlock.LastModificationDate);
 
-                                                newSet.BackupDate = Block2.BackupDate;
-                                                newSet.CreationDate = Block2.CreationDate;
-                                                newSet.FileAttributes = Block2.FileAttributes;
-                                                newSet.LastAccessDate = Block2.LastAccessDate;
+                                                newSet.BackupDate = fileBlock.BackupDate;
+                                                newSet.CreationDate = fileBlock.CreationDate;
+                                                newSet.FileAttributes = fileBlock.FileAttributes;
+                                                newSet.LastAccessDate = fileBlock.LastAccessDate;
                                                 newSet.MediaName = MediaName;
 
                                                 FileCount++;
@@ -894,7 +894,7 @@ namespace PrinoVex.Product.BKFRepair
                         break;
                 }
             }
-            return set;
+            return tape;
         }
 
         /// <summary>
@@ -902,18 +902,18 @@ namespace PrinoVex.Product.BKFRepair
         /// when no set block came before it either.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private TapesSection RecoveredVolume(TapesSection set, ref TapesSection file)
+        private TapesSection RecoveredVolume(TapesSection tape, ref TapesSection currentSet)
         {
-            if (file == null)
+            if (currentSet == null)
             {
-                file = set.AddSet("Recovered Set" + setCount.ToString() + " -  ", 0);
-                file.Name = "Set-" + setCount.ToString();
-                file.MediaName = MediaName;
+                currentSet = tape.AddSet("Recovered Set" + setCount.ToString() + " -  ", 0);
+                currentSet.Name = "Set-" + setCount.ToString();
+                currentSet.MediaName = MediaName;
                 if (SetCountChange != null)
-                    SetCountChange(setCount, file);
+                    SetCountChange(setCount, currentSet);
                 setCount++;
             }
-            TapesSection volume = file.AddVolume("Recovered Volume " + VolumeCount.ToString() + " ", 0);
+            TapesSection volume = currentSet.AddVolume("Recovered Volume " + VolumeCount.ToString() + " ", 0);
             volume.MediaName = MediaName;
             WriteLog("Volume::Recovered Volume");
             VolumeCount++;
