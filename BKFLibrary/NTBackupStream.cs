@@ -164,8 +164,8 @@ namespace PrinoVex.Product.BKFRepair
                 case DataSetBlockType.MTF_SSET:
                     break;
                 default:
-                    byte[] tempBytes = new byte[4096];
-                    this.BaseStream.Read(tempBytes, 0, 4096);
+                    byte[] tempBytes = new byte[GlobalData.BufferSize];
+                    this.BaseStream.Read(tempBytes, 0, GlobalData.BufferSize);
                     while (this.BaseStream.Position < this.BaseStream.Length)
                     {
                         if (GlobalData.StopProcessing)
@@ -175,54 +175,50 @@ namespace PrinoVex.Product.BKFRepair
                         }
 
                         Int32 tempIndex = 0;
-                        Int32 tempIndex1 = -1;
-                        Int32 tempIndex2 = -1;
-                        Int32 tempIndex3 = -1;
-                        Int32 tempIndex4 = 0;
+                        Int32 blockIndex = 0;
 
                         String tempBufferString = String.Empty;
                         try
                         {
-                            tempIndex4 = 4096 + 1;
+                            blockIndex = GlobalData.BufferSize + 1;
                             tempBufferString = Encoding.ASCII.GetString(tempBytes);
                             if (tempBufferString.Contains("\0\0ETED\0\0"))
-                                tempIndex4 = tempBufferString.IndexOf("\0\0ETED\0\0", StringComparison.Ordinal) + 2;
+                                blockIndex = tempBufferString.IndexOf("\0\0ETED\0\0", StringComparison.Ordinal) + 2;
                             if (tempBufferString.Contains("\0\0VOLB\0\0"))
                             {
-                                tempIndex3 = tempBufferString.IndexOf("\0\0VOLB\0\0", StringComparison.Ordinal) + 2;
-                                tempIndex4 = Math.Min(tempIndex4, tempIndex3);
+                                tempIndex = tempBufferString.IndexOf("\0\0VOLB\0\0", StringComparison.Ordinal) + 2;
+                                blockIndex = Math.Min(blockIndex, tempIndex);
                             }
                             if (tempBufferString.Contains("\0\0DIRB\0\0"))
                             {
-                                tempIndex2 = tempBufferString.IndexOf("\0\0DIRB\0\0", StringComparison.Ordinal) + 2;
-                                tempIndex4 = Math.Min(tempIndex4, tempIndex2);
+                                tempIndex = tempBufferString.IndexOf("\0\0DIRB\0\0", StringComparison.Ordinal) + 2;
+                                blockIndex = Math.Min(blockIndex, tempIndex);
                             }
                             if (tempBufferString.Contains("\0\0SSET\0\0"))
                             {
-                                tempIndex1 = tempBufferString.IndexOf("\0\0SSET\0\0", StringComparison.Ordinal) + 2;
-                                tempIndex4 = Math.Min(tempIndex4, tempIndex1);
+                                tempIndex = tempBufferString.IndexOf("\0\0SSET\0\0", StringComparison.Ordinal) + 2;
+                                blockIndex = Math.Min(blockIndex, tempIndex);
                             }
                             if (tempBufferString.Contains("\0\0SFMB\0\0"))
                             {
-                                tempIndex1 = tempBufferString.IndexOf("\0\0SFMB\0\0", StringComparison.Ordinal) + 2;
-                                tempIndex4 = Math.Min(tempIndex4, tempIndex1);
+                                tempIndex = tempBufferString.IndexOf("\0\0SFMB\0\0", StringComparison.Ordinal) + 2;
+                                blockIndex = Math.Min(blockIndex, tempIndex);
                             }
 
-                            if (tempIndex4 >= 0 && tempIndex4 < 4096 + 1)
+                            if (blockIndex >= 0 && blockIndex < GlobalData.BufferSize + 1)
                             {
                                 blnStreamFound = true;
                                 GlobalData.Corrupted = true;
-                                this.BaseStream.Seek(-(4096 - tempIndex4), SeekOrigin.Current);
+                                this.BaseStream.Seek(-(GlobalData.BufferSize - blockIndex), SeekOrigin.Current);
                                 break;
                             }
 
                             this.BaseStream.Seek(-7, SeekOrigin.Current); // a tag with its four NULs may lie across two reads
-                            this.BaseStream.Read(tempBytes, 0, 4096);
+                            this.BaseStream.Read(tempBytes, 0, GlobalData.BufferSize);
 
                             if (PercentDone != null)
                             {
                                 Int64 posn = this.BaseStream.Position;
-                                UInt64 len = (UInt64)this.BaseStream.Position;
 
                                 Int32 per = (Int32)(((float)posn / (float)BaseStream.Length) * 100f);
                                 this.PercentDone(ref per);
@@ -320,14 +316,12 @@ namespace PrinoVex.Product.BKFRepair
             return new OSBaseData();
         }
 
-        public string ReadString(long position, int p_lenght)
+        public string ReadString(long position, int length)
         {
             long StartAt = this.BaseStream.Position;
-            int len = p_lenght;
-            long posn = position;
-            this.BaseStream.Seek(posn, SeekOrigin.Begin);
+            this.BaseStream.Seek(position, SeekOrigin.Begin);
             string value;
-            byte[] buff = this.ReadBytes((int)len);
+            byte[] buff = this.ReadBytes(length);
             Encoding enc = new System.Text.UnicodeEncoding();
             value = enc.GetString(buff);
             this.BaseStream.Seek(StartAt + 4, SeekOrigin.Begin);
@@ -343,13 +337,13 @@ namespace PrinoVex.Product.BKFRepair
             string value;
             if (Type == StringCodeType.ANSI)
             {
-                byte[] buff = this.ReadBytes((int)DataSize);
+                byte[] buff = this.ReadBytes(DataSize);
                 Encoding enc = new System.Text.ASCIIEncoding();
                 value = enc.GetString(buff);
             }
             else if (Type == StringCodeType.Unicode)
             {
-                byte[] buff = this.ReadBytes((int)DataSize);
+                byte[] buff = this.ReadBytes(DataSize);
                 Encoding enc = new System.Text.UnicodeEncoding();
                 value = enc.GetString(buff);
             }
@@ -431,13 +425,12 @@ namespace PrinoVex.Product.BKFRepair
 
         public NTBackupDataStream(NTBackupStream Reader)
         {
-            Int64 tempPosition = Reader.BaseStream.Position;
             this.Header = new BackupStreamHeader(Reader);
             this.Header.StartPosition = Reader.BaseStream.Position;
             if (this.Header.StreamLength <= Int64.MaxValue)
                 if ((Reader.BaseStream.Position + (long)this.Header.StreamLength < Reader.BaseStream.Length))
                     Reader.BaseStream.Position += (long)this.Header.StreamLength;
-            long AddOffset = ((long)(4 - (Reader.BaseStream.Position % 4)) % 4);
+            long AddOffset = ((4 - (Reader.BaseStream.Position % 4)) % 4);
 
             if (!GlobalData.Corrupted)
                 Reader.BaseStream.Seek(AddOffset, SeekOrigin.Current);
@@ -445,50 +438,39 @@ namespace PrinoVex.Product.BKFRepair
             {
                 GlobalData.Corrupted = true;
 
-                byte[] tempBytes = new byte[4096];
-                Reader.BaseStream.Read(tempBytes, 0, 4096);
+                byte[] tempBytes = new byte[GlobalData.BufferSize];
+                Reader.BaseStream.Read(tempBytes, 0, GlobalData.BufferSize);
                 while (Reader.BaseStream.Position < Reader.BaseStream.Length)
                 {
                     Int32 tempIndex = 0;
-                    Int32 tempIndex1 = -1;
-                    Int32 tempIndex2 = -1;
-                    Int32 tempIndex3 = -1;
-                    Int32 tempIndex4 = 4096 + 1;
+                    Int32 streamIndex = GlobalData.BufferSize + 1;
 
                     String tempBufferString = Encoding.ASCII.GetString(tempBytes);
                     if (tempBufferString.Contains("CSUM"))
-                        tempIndex4 = tempBufferString.IndexOf("CSUM");
+                        streamIndex = tempBufferString.IndexOf("CSUM");
                     if (tempBufferString.Contains("STAN"))
                     {
-                        tempIndex3 = tempBufferString.IndexOf("STAN");
-                        tempIndex4 = Math.Min(tempIndex4, tempIndex3);
+                        tempIndex = tempBufferString.IndexOf("STAN");
+                        streamIndex = Math.Min(streamIndex, tempIndex);
                     }
                     if (tempBufferString.Contains("SPAD"))
                     {
-                        tempIndex2 = tempBufferString.IndexOf("SPAD");
-                        tempIndex4 = Math.Min(tempIndex4, tempIndex2);
+                        tempIndex = tempBufferString.IndexOf("SPAD");
+                        streamIndex = Math.Min(streamIndex, tempIndex);
                     }
                     if (tempBufferString.Contains("ETED"))
                     {
-                        tempIndex2 = tempBufferString.IndexOf("ETED");
-                        tempIndex4 = Math.Min(tempIndex4, tempIndex2);
+                        tempIndex = tempBufferString.IndexOf("ETED");
+                        streamIndex = Math.Min(streamIndex, tempIndex);
                     }
-                    if (tempIndex4 >= 0 && tempIndex4 < 4096 + 1)
+                    if (streamIndex >= 0 && streamIndex < GlobalData.BufferSize + 1)
                     {
-                        Reader.BaseStream.Seek(-(4096 - tempIndex4), SeekOrigin.Current);
+                        Reader.BaseStream.Seek(-(GlobalData.BufferSize - streamIndex), SeekOrigin.Current);
                         break;
                     }
 
                     Reader.BaseStream.Seek(-3, SeekOrigin.Current);
-                    Reader.BaseStream.Read(tempBytes, 0, 4096);
-
-                    if (PercentDone != null)
-                    {
-                        Int64 posn = Reader.BaseStream.Position;
-                        UInt64 len = (UInt64)Reader.BaseStream.Position;
-
-                        Int32 per = (Int32)(((float)posn / (float)Reader.BaseStream.Length) * 100f);
-                    }
+                    Reader.BaseStream.Read(tempBytes, 0, GlobalData.BufferSize);
                 }
             }
         }
@@ -539,7 +521,7 @@ namespace PrinoVex.Product.BKFRepair
             {
                 Int32 tempIndex = 0;
 
-                int retValue = 4096 + 1;
+                int retValue = GlobalData.BufferSize + 1;
                 String tempBufferString = Encoding.ASCII.GetString(buff);
                 if (tempBufferString.Contains("CSUM")) retValue = tempBufferString.IndexOf("CSUM");
                 if (tempBufferString.Contains("STAN"))
@@ -624,7 +606,7 @@ namespace PrinoVex.Product.BKFRepair
                             iCnt++;
                             iCnt %= 100;
                         }
-                        fs.Write(Data, 0, (Int32)Data.Length);
+                        fs.Write(Data, 0, Data.Length);
                         BytesLeft = BytesLeft - Limit;
                         if (BytesLeft < Data.Length) Limit = BytesLeft;
                     }
@@ -639,47 +621,44 @@ namespace PrinoVex.Product.BKFRepair
             }
             if (!GlobalData.Corrupted)
             {
-                AddSize = (long)(4 - (Reader.BaseStream.Position % 4)) % 4;
+                AddSize = (4 - (Reader.BaseStream.Position % 4)) % 4;
                 Reader.BaseStream.Seek(AddSize, System.IO.SeekOrigin.Current);
             }
             else
             {
-                byte[] tempBytes = new byte[4096];
-                Reader.BaseStream.Read(tempBytes, 0, 4096);
+                byte[] tempBytes = new byte[GlobalData.BufferSize];
+                Reader.BaseStream.Read(tempBytes, 0, GlobalData.BufferSize);
                 while (Reader.BaseStream.Position < Reader.BaseStream.Length)
                 {
                     Int32 tempIndex = 0;
-                    Int32 tempIndex1 = -1;
-                    Int32 tempIndex2 = -1;
-                    Int32 tempIndex3 = -1;
-                    Int32 tempIndex4 = 4096 + 1;
+                    Int32 streamIndex = GlobalData.BufferSize + 1;
 
                     String tempBufferString = Encoding.ASCII.GetString(tempBytes);
                     if (tempBufferString.Contains("CSUM"))
-                        tempIndex4 = tempBufferString.IndexOf("CSUM");
+                        streamIndex = tempBufferString.IndexOf("CSUM");
                     if (tempBufferString.Contains("ETED"))
                     {
-                        tempIndex2 = tempBufferString.IndexOf("ETED");
-                        tempIndex4 = Math.Min(tempIndex4, tempIndex2);
+                        tempIndex = tempBufferString.IndexOf("ETED");
+                        streamIndex = Math.Min(streamIndex, tempIndex);
                     }
                     if (tempBufferString.Contains("STAN"))
                     {
-                        tempIndex3 = tempBufferString.IndexOf("STAN");
-                        tempIndex4 = Math.Min(tempIndex4, tempIndex3);
+                        tempIndex = tempBufferString.IndexOf("STAN");
+                        streamIndex = Math.Min(streamIndex, tempIndex);
                     }
                     if (tempBufferString.Contains("SPAD"))
                     {
-                        tempIndex2 = tempBufferString.IndexOf("SPAD");
-                        tempIndex4 = Math.Min(tempIndex4, tempIndex2);
+                        tempIndex = tempBufferString.IndexOf("SPAD");
+                        streamIndex = Math.Min(streamIndex, tempIndex);
                     }
-                    if (tempIndex4 >= 0 && tempIndex4 < 4096 + 1)
+                    if (streamIndex >= 0 && streamIndex < GlobalData.BufferSize + 1)
                     {
-                        Reader.BaseStream.Seek(-(4096 - tempIndex4), SeekOrigin.Current);
+                        Reader.BaseStream.Seek(-(GlobalData.BufferSize - streamIndex), SeekOrigin.Current);
                         break;
                     }
 
                     Reader.BaseStream.Seek(-3, SeekOrigin.Current);
-                    Reader.BaseStream.Read(tempBytes, 0, 4096);
+                    Reader.BaseStream.Read(tempBytes, 0, GlobalData.BufferSize);
                 }
             }
         }
@@ -692,7 +671,7 @@ namespace PrinoVex.Product.BKFRepair
             Header = new BackupStreamHeader(Reader);
 
             Data = Reader.ReadBytes((Int32)this.Header.StreamLength);
-            long AddSize = ((long)(4 - (Reader.BaseStream.Position % 4)) % 4);
+            long AddSize = ((4 - (Reader.BaseStream.Position % 4)) % 4);
             Reader.BaseStream.Seek(AddSize, System.IO.SeekOrigin.Current);
         }
     }
