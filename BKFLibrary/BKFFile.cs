@@ -89,7 +89,7 @@ namespace PrinoVex.Product.BKFRepair
         {
             setCount = 0;
             SSETList = new ArrayList();
-            BKFHelper clsBKFHelper = new BKFHelper();
+            new BKFHelper();
         }
 
         /// <summary>
@@ -107,7 +107,7 @@ namespace PrinoVex.Product.BKFRepair
 
             this.Open(Filename);
 
-            BKFHelper clsBKFHelper = new BKFHelper();
+            new BKFHelper();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         void BKFFile_ssetArray(ArrayList ssetArray)
@@ -162,13 +162,10 @@ namespace PrinoVex.Product.BKFRepair
                     long NewPos;
                     long bufBlock = 2097152;
 
-                    MTFDB = new byte[bufBlock];
-
                     if (buffLeng + (ulong)bufBlock >= TotalSize - 32)
                     {
                         bufBlock = (int)(TotalSize - buffLeng);
                         
-                        MTFDB = new byte[bufBlock];
                         MTFDB = ldata.mStream.ReadBytes((int)(TotalSize - buffLeng));
 
                         NewPos = ldata.mStream.BaseStream.Position;
@@ -295,7 +292,6 @@ namespace PrinoVex.Product.BKFRepair
             if (Block.GetType().ToString().Contains("HeaderDescriptorBlock"))
             {
                 headerBlock = (HeaderDescriptorBlock)Block;
-                string[] MediaNameSplit = headerBlock.MediaName.Split(' ');
                 DisplayMediaName = headerBlock.MediaName;
 
                 MediaName = headerBlock.MediaName;
@@ -353,7 +349,6 @@ namespace PrinoVex.Product.BKFRepair
 
             int loopcount = 0;
 
-            DateTime latesModifiedDate = new DateTime();
             DataSetBlockType firstBlockType = DataSetBlockType.MTF_SSET;
             bool foundSSET = false;
 

@@ -124,7 +124,6 @@ namespace PrinoVex.Product.BKFRepair
             {
                 // Read Streams - Four Byte boundary alignment
                 long CurrPos = (OffsetToFirstEvent + StartPosition);
-                long SavePos = CurrPos;
                 long Remainder = (4 - CurrPos % 4) % 4;
 
                 // Offset to First Event is not consistent
