@@ -145,7 +145,7 @@ namespace PrinoVex.Product.BKFRepair
             intializeFormData();
             tvBackupFolderHierarchy.AfterCheck += new TreeViewEventHandler(tvBackupFolderHierarchy_AfterCheck);
             initialiazeLocale();
-            FileGridView.RowStateChanged += new DataGridViewRowStateChangedEventHandler(lvFiles_RowStateChanged);
+            FileGridView.RowStateChanged += new DataGridViewRowStateChangedEventHandler(FileGridView_RowStateChanged);
             disableButtons();
             if (!Common.IsDemoVersion && File.Exists(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\pad.pcf"))
                 reActivateLicenseToolStripMenuItem.Enabled = true;
@@ -415,7 +415,7 @@ namespace PrinoVex.Product.BKFRepair
                             ts.ExtractTo(msBkUpFile, TargetPath);
                         }
                     }
-                    if (node.Tag != null && ((TapesSection)node.Tag).Type != DataSetType.Set && ((TapesSection)node.Tag).Type != 0)
+                    if (node.Tag != null && ((TapesSection)node.Tag).Type != DataSetType.Set && ((TapesSection)node.Tag).Type != DataSetType.Root)
                     {
                         foreach (TapesSection infoNode in ((TapesSection)node.Tag).Children)
                         {
@@ -623,12 +623,12 @@ namespace PrinoVex.Product.BKFRepair
             aboutMenu.Text = PrinoVex.Product.BKFRepair.Properties.Resources.BACKUP_FILEMENU_ABOUT;
             btnStop.Text = PrinoVex.Product.BKFRepair.Properties.Resources.BACKUP_ACTION_BUTTON_STOP;
         }
-        void lvFiles_RowStateChanged(object sender, DataGridViewRowStateChangedEventArgs e)
+        void FileGridView_RowStateChanged(object sender, DataGridViewRowStateChangedEventArgs e)
         {
             DataGridViewRow row = e.Row;
             if (row.State == DataGridViewElementStates.Selected)
             {
-                foreach (DataGridViewRow lvItem in FileGridView.SelectedRows)
+                foreach (DataGridViewRow selectedRow in FileGridView.SelectedRows)
                 {
                 }
             }
@@ -699,11 +699,11 @@ namespace PrinoVex.Product.BKFRepair
         }
         private void doSplash()
         {
-            PrinoVexSplash Sac = new PrinoVexSplash();
-            Sac.Show();
-            Sac.Opacity = 1;
+            PrinoVexSplash splash = new PrinoVexSplash();
+            splash.Show();
+            splash.Opacity = 1;
             Thread.Sleep(1000);
-            Sac.Close();
+            splash.Close();
         }
         private void stopLoading()
         {
@@ -875,7 +875,6 @@ namespace PrinoVex.Product.BKFRepair
         }
         private string getFileExtension(string fileName,out Icon icon)
         {
-            IntPtr hlst;
             SHFILEINFO sh= new SHFILEINFO();
             string name = null;
             try
@@ -890,17 +889,13 @@ namespace PrinoVex.Product.BKFRepair
                     File.Copy(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Icons\\BKFManager.c",
                         Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Icons\\BKFManager" + name);
                 }
-                hlst = Win32.SHGetFileInfo(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Icons\\BKFManager" + name, 0, ref sh, (uint)Marshal.SizeOf(sh), (uint)(SHGFI.ICON | SHGFI.SMALLICON));
+                Win32.SHGetFileInfo(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Icons\\BKFManager" + name, 0, ref sh, (uint)Marshal.SizeOf(sh), (uint)(SHGFI.ICON | SHGFI.SMALLICON));
             }
 
             catch { }
             try
             {
                 icon = Icon.FromHandle(sh.hIcon);
-                if (true)
-                    icon = Icon.FromHandle(sh.hIcon);
-                else
-                    return Path.GetExtension(fileName);
             }
             catch
             {
@@ -1031,7 +1026,6 @@ namespace PrinoVex.Product.BKFRepair
                 {
                     FileGridView.Rows.RemoveAt(index);
                 }
-                    String Text_File_Name = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\blank.htm";
                 }
                 tvBackupFolderHierarchy.Nodes.Clear();
             }
@@ -1041,8 +1035,6 @@ namespace PrinoVex.Product.BKFRepair
         private void showPercentDoneWhileSaving()
         {
             Int32 totalFiles = 0;
-            Int32 tmpTotalFiles = 0;
-            Int32 stepValue = totalFiles - NumberOfFileSaved;
             Int32 percent = NumberOfFileSaved / totalFiles * 100;
         }
         private ToolTip showToolTip(string message, Control cntrl)
@@ -1202,7 +1194,6 @@ namespace PrinoVex.Product.BKFRepair
                 tsFile.Processed = false;
                 tsFile.ExtractTo(msBkUpFile, target);
                 tsFile.Processed = false;
-                target = target + "\\" + tsFile.Name;
             }
         }
         void bkfFileMenu_OpenBkfFile_Click(object sender, EventArgs e)
@@ -1521,7 +1512,7 @@ namespace PrinoVex.Product.BKFRepair
                     TargetDirectory = TargetPath;
                     if (node.Tag != null)
                     {
-                        if (((TapesSection)node.Tag).Type != DataSetType.Set && ((TapesSection)node.Tag).Type != 0)
+                        if (((TapesSection)node.Tag).Type != DataSetType.Set && ((TapesSection)node.Tag).Type != DataSetType.Root)
                         {
                             foreach (TapesSection infoNode in ((TapesSection)node.Tag).Children)
                             {
@@ -1545,7 +1536,7 @@ namespace PrinoVex.Product.BKFRepair
             }
         }
 
-        private void toolStripMenuItem1_Click(object sender, EventArgs e)
+        private void partialScanToolStripMenuItem_Click(object sender, EventArgs e)
         {
             PartailScan scan = new PartailScan();
             if (scan.ShowDialog() == DialogResult.Cancel)
@@ -1581,7 +1572,6 @@ namespace PrinoVex.Product.BKFRepair
             TreeNode selectedNode = null;
             TapesSection tNode = null;
             GroupBox_FileView.Text = "";
-            int fileCount = 0;
             lblSelectedPath.Visible = true;
             sender_Control_TreeView = sender as TreeView;
             lblPath.Text = sender_Control_TreeView.SelectedNode.FullPath;
