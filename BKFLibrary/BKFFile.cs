@@ -337,7 +337,7 @@ namespace PrinoVex.Product.BKFRepair
 
             DataSetBlockType blockType = DataSetBlockType.MTF_SSET;
 
-            TapesSection newSet = null;
+            TapesSection newNode = null;
             TapeBlockData blockData = new TapeBlockData();
 
             WriteLog("TotalSize::" + TotalSize.ToString());
@@ -350,7 +350,7 @@ namespace PrinoVex.Product.BKFRepair
             int loopcount = 0;
 
             DataSetBlockType firstBlockType = DataSetBlockType.MTF_SSET;
-            bool foundSSET = false;
+            bool foundBlock = false;
 
             mStream.BaseStream.Seek(0, SeekOrigin.Begin);
             // Check for the folders and files if the batch process runs.
@@ -372,29 +372,29 @@ namespace PrinoVex.Product.BKFRepair
                 curIndex = Convert.ToInt32(bufBlock + 1);
                 MTFDB = mStream.ReadBytes((int)bufBlock);
 
-                string strDir = System.Text.Encoding.ASCII.GetString(MTFDB);
-                long dirPos = mStream.BaseStream.Position;
-                if (strDir.Contains("DIRB"))
+                string strBuffer = System.Text.Encoding.ASCII.GetString(MTFDB);
+                long bufferEnd = mStream.BaseStream.Position;
+                if (strBuffer.Contains("DIRB"))
                 {
 
-                    curIndex = strDir.IndexOf("DIRB");
-                    mStream.BaseStream.Position = dirPos;
+                    curIndex = strBuffer.IndexOf("DIRB");
+                    mStream.BaseStream.Position = bufferEnd;
                     mStream.BaseStream.Seek(-(bufBlock - curIndex), SeekOrigin.Current);
                     try
                     {
                         firstBlockType = DataSetBlockType.MTF_DIRB;
-                        foundSSET = true;
+                        foundBlock = true;
                     }
                     catch (Exception p_exception)
                     {
                     }
                 }
 
-                if (strDir.Contains("VOLB"))
+                if (strBuffer.Contains("VOLB"))
                 {
                     int vIndex;
-                    vIndex = strDir.IndexOf("VOLB");
-                    mStream.BaseStream.Position = dirPos;
+                    vIndex = strBuffer.IndexOf("VOLB");
+                    mStream.BaseStream.Position = bufferEnd;
                     mStream.BaseStream.Seek(-(bufBlock - vIndex), SeekOrigin.Current);
                     try
                     {
@@ -402,18 +402,18 @@ namespace PrinoVex.Product.BKFRepair
                             firstBlockType = DataSetBlockType.MTF_VOLB;
 
                         curIndex = Math.Min(curIndex, vIndex);
-                        foundSSET = true;
+                        foundBlock = true;
                     }
                     catch (Exception p_exception)
                     {
                     }
                 }
 
-                if (strDir.Contains("ETED"))
+                if (strBuffer.Contains("ETED"))
                 {
                     int eIndex;
-                    eIndex = strDir.IndexOf("ETED");
-                    mStream.BaseStream.Position = dirPos;
+                    eIndex = strBuffer.IndexOf("ETED");
+                    mStream.BaseStream.Position = bufferEnd;
                     mStream.BaseStream.Seek(-(bufBlock - eIndex), SeekOrigin.Current);
                     try
                     {
@@ -421,18 +421,18 @@ namespace PrinoVex.Product.BKFRepair
                             firstBlockType = DataSetBlockType.MTF_FILE;
 
                         curIndex = Math.Min(curIndex, eIndex);
-                        foundSSET = true;
+                        foundBlock = true;
                     }
                     catch (Exception p_exception)
                     {
                     }
                 }
 
-                if (strDir.Contains("SSET"))
+                if (strBuffer.Contains("SSET"))
                 {
                     int sIndex;
-                    sIndex = strDir.IndexOf("SSET");
-                    mStream.BaseStream.Position = dirPos;
+                    sIndex = strBuffer.IndexOf("SSET");
+                    mStream.BaseStream.Position = bufferEnd;
                     mStream.BaseStream.Seek(-(bufBlock - sIndex), SeekOrigin.Current);
                     try
                     {
@@ -440,7 +440,7 @@ namespace PrinoVex.Product.BKFRepair
                             firstBlockType = DataSetBlockType.MTF_SSET;
 
                         curIndex = Math.Min(curIndex, sIndex);
-                        foundSSET = true;
+                        foundBlock = true;
                     }
                     catch (Exception p_exception)
                     {
@@ -448,14 +448,14 @@ namespace PrinoVex.Product.BKFRepair
                 }
 
 
-                if (foundSSET == true)
+                if (foundBlock == true)
                 {
-                    mStream.BaseStream.Position = dirPos;
+                    mStream.BaseStream.Position = bufferEnd;
                     mStream.BaseStream.Seek(-(bufBlock - curIndex), SeekOrigin.Current);
                     if (!SSETList.Contains(mStream.BaseStream.Position))
                         SSETList.Insert(0, mStream.BaseStream.Position);
                     else
-                        foundSSET = false;
+                        foundBlock = false;
                     break;
                 }
                 TotalDone = (ulong)mStream.BaseStream.Position;
@@ -474,10 +474,10 @@ namespace PrinoVex.Product.BKFRepair
                     blockType = DataSetBlockType.MTF_SSET;
                 }
 
-                if (foundSSET == true)
+                if (foundBlock == true)
                 {
                     blockType = firstBlockType;
-                    foundSSET = false;
+                    foundBlock = false;
                 }
 
                 mStream.BaseStream.Position = Convert.ToInt64(SSETList[loopcount]);
@@ -518,23 +518,23 @@ namespace PrinoVex.Product.BKFRepair
                                     continue;
                                 }
 
-                                newSet = null;
+                                newNode = null;
                                 switch (blockType)
                                 {
                                     case DataSetBlockType.MTF_SSET:
                                         {
                                             BODataSetBlock setBlock = (BODataSetBlock)blockData;
                                             MediaCreatedBy = setBlock.UserName;
-                                            newSet = tape.AddSet("Set: " + setBlock.DataSetNumber.ToString() +
+                                            newNode = tape.AddSet("Set: " + setBlock.DataSetNumber.ToString() +
                                                     " - " + setBlock.DataSetName, blockData.StartPosition);
-                                            currentSet = newSet;
+                                            currentSet = newNode;
                                             WriteLog("MTF_SSET::" + setBlock.DataSetName);
 
-                                            newSet.Name = "Set-" + setCount.ToString();
-                                            newSet.MediaName = MediaName;
+                                            newNode.Name = "Set-" + setCount.ToString();
+                                            newNode.MediaName = MediaName;
 
                                             if (SetCountChange != null)
-                                                SetCountChange(setCount, newSet);
+                                                SetCountChange(setCount, newNode);
 
                                             setCount++;
                                             break;
@@ -544,27 +544,27 @@ namespace PrinoVex.Product.BKFRepair
                                             VolumeBlock volumeBlock = (VolumeBlock)blockData;
                                             if (currentSet == null)
                                             {
-                                                newSet = tape.AddSet("Recovered Set" + setCount.ToString() + " -  ", 0);
-                                                currentSet = newSet;
-                                                newSet.Name = "Set-" + setCount.ToString();
-                                                newSet.MediaName = MediaName;
+                                                newNode = tape.AddSet("Recovered Set" + setCount.ToString() + " -  ", 0);
+                                                currentSet = newNode;
+                                                newNode.Name = "Set-" + setCount.ToString();
+                                                newNode.MediaName = MediaName;
 
                                                 if (SetCountChange != null)
-                                                    SetCountChange(setCount, newSet);
+                                                    SetCountChange(setCount, newNode);
 
                                                 setCount++;
                                             }
 
-                                            newSet = currentSet.AddVolume(volumeBlock.DeviceName + " ",
+                                            newNode = currentSet.AddVolume(volumeBlock.DeviceName + " ",
                                                 blockData.StartPosition);
-                                            volume = newSet;
-                                            newSet.MediaName = MediaName;
+                                            volume = newNode;
+                                            newNode.MediaName = MediaName;
 
                                             WriteLog("Volume::" + volumeBlock.DeviceName);
 
                                             VolumeCount++;
                                             if (VolumeCountChange != null)
-                                                VolumeCountChange(VolumeCount, newSet);
+                                                VolumeCountChange(VolumeCount, newNode);
 
                                             break;
                                         }
@@ -590,8 +590,8 @@ namespace PrinoVex.Product.BKFRepair
                                                             string fullpath = path.GetString(stream.Data);
                                                             fullpath = fullpath.Substring(
                                                                 0, fullpath.Length - 1);
-                                                            newSet = volume.AddFolder(fullpath, blockData.StartPosition);
-                                                            newSet.MediaName = MediaName;
+                                                            newNode = volume.AddFolder(fullpath, blockData.StartPosition);
+                                                            newNode.MediaName = MediaName;
                                                         }
                                                         else if (folderBlock.StringType == StringCodeType.Unicode && stream.Data != null)
                                                         {
@@ -599,13 +599,13 @@ namespace PrinoVex.Product.BKFRepair
                                                             string fullpath = path.GetString(stream.Data);
                                                             fullpath = fullpath.Substring(
                                                                 0, fullpath.Length - 1);
-                                                            newSet = volume.AddFolder(fullpath, blockData.StartPosition);
-                                                            newSet.MediaName = MediaName;
+                                                            newNode = volume.AddFolder(fullpath, blockData.StartPosition);
+                                                            newNode.MediaName = MediaName;
                                                         }
                                                         FolderCount++;
                                                         if (FolderCountChange != null)
-                                                            if (newSet != null)
-                                                                FolderCountChange(FolderCount, newSet);
+                                                            if (newNode != null)
+                                                                FolderCountChange(FolderCount, newNode);
                                                     }
                                                 }
                                             }
@@ -613,52 +613,52 @@ namespace PrinoVex.Product.BKFRepair
                                             {
                                                 if (currentSet == null)
                                                 {
-                                                    newSet = tape.AddSet("Recovered Set" + setCount.ToString() + " -  ", 0);
-                                                    currentSet = newSet;
-                                                    newSet.Name = "Set-" + setCount.ToString();
-                                                    newSet.MediaName = MediaName;
+                                                    newNode = tape.AddSet("Recovered Set" + setCount.ToString() + " -  ", 0);
+                                                    currentSet = newNode;
+                                                    newNode.Name = "Set-" + setCount.ToString();
+                                                    newNode.MediaName = MediaName;
 
                                                     if (SetCountChange != null)
-                                                        SetCountChange(setCount, newSet);
+                                                        SetCountChange(setCount, newNode);
 
                                                     setCount++;
                                                 }
 
                                                 if (volume == null)
                                                 {
-                                                    newSet = currentSet.AddVolume("Recovered Volume " + VolumeCount.ToString() + " ", 0);
-                                                    volume = newSet;
-                                                    newSet.MediaName = MediaName;
+                                                    newNode = currentSet.AddVolume("Recovered Volume " + VolumeCount.ToString() + " ", 0);
+                                                    volume = newNode;
+                                                    newNode.MediaName = MediaName;
 
                                                     WriteLog("Volume::Recovered Volume");
 
                                                     VolumeCount++;
                                                     if (VolumeCountChange != null)
-                                                        VolumeCountChange(VolumeCount, newSet);
+                                                        VolumeCountChange(VolumeCount, newNode);
 
                                                 }
                                                 if (folderBlock.DirectoryName.Length > 0)
-                                                    newSet = volume.AddFolder(folderBlock.DirectoryName.Substring(0,
+                                                    newNode = volume.AddFolder(folderBlock.DirectoryName.Substring(0,
                                                         folderBlock.DirectoryName.Length - 1), blockData.StartPosition);
                                                 else
-                                                    newSet = volume.AddFolder("Recovered Folder " + FolderCount.ToString(), blockData.StartPosition);
-                                                newSet.MediaName = MediaName;
+                                                    newNode = volume.AddFolder("Recovered Folder " + FolderCount.ToString(), blockData.StartPosition);
+                                                newNode.MediaName = MediaName;
 
                                                 WriteLog("Folder::" + folderBlock.DirectoryName);
 
                                                 FolderCount++;
                                                 if (FolderCountChange != null)
-                                                    FolderCountChange(FolderCount, newSet);
+                                                    FolderCountChange(FolderCount, newNode);
                                             }
-                                            if (newSet != null)
-                                                folder = newSet;
+                                            if (newNode != null)
+                                                folder = newNode;
 
                                             break;
                                         }
                                     case DataSetBlockType.MTF_FILE:
                                         {
                                             FileBlock fileBlock = (FileBlock)blockData;
-                                            newSet = null;
+                                            newNode = null;
 
                                             if (fileBlock.FileName == null || fileBlock.FileName.StartsWith("true "))
                                             {
@@ -683,56 +683,56 @@ namespace PrinoVex.Product.BKFRepair
                                                             {
                                                                 if (currentSet == null)
                                                                 {
-                                                                    newSet = tape.AddSet("Recovered Set" + setCount.ToString() + " -  ", 0);
-                                                                    currentSet = newSet;
-                                                                    newSet.Name = "Set-" + setCount.ToString();
-                                                                    newSet.MediaName = MediaName;
+                                                                    newNode = tape.AddSet("Recovered Set" + setCount.ToString() + " -  ", 0);
+                                                                    currentSet = newNode;
+                                                                    newNode.Name = "Set-" + setCount.ToString();
+                                                                    newNode.MediaName = MediaName;
 
                                                                     if (SetCountChange != null)
-                                                                        SetCountChange(setCount, newSet);
+                                                                        SetCountChange(setCount, newNode);
 
                                                                     setCount++;
                                                                 }
 
                                                                 if (volume == null)
                                                                 {
-                                                                    newSet = currentSet.AddVolume("Recovered Volume " + VolumeCount.ToString() + " ", 0);
-                                                                    volume = newSet;
-                                                                    newSet.MediaName = MediaName;
+                                                                    newNode = currentSet.AddVolume("Recovered Volume " + VolumeCount.ToString() + " ", 0);
+                                                                    volume = newNode;
+                                                                    newNode.MediaName = MediaName;
 
                                                                     WriteLog("Volume::Recovered Volume");
 
                                                                     VolumeCount++;
 
                                                                     if (VolumeCountChange != null)
-                                                                        VolumeCountChange(VolumeCount, newSet);
+                                                                        VolumeCountChange(VolumeCount, newNode);
                                                                 }
 
-                                                                newSet = volume.AddFolder("Recovered Dir "
+                                                                newNode = volume.AddFolder("Recovered Dir "
                                                                 + FolderCount.ToString()
                                                                 + " ", blockData.StartPosition);
-                                                                newSet.MediaName = MediaName;
-                                                                folder = newSet;
+                                                                newNode.MediaName = MediaName;
+                                                                folder = newNode;
 
                                                                 WriteLog("Folder::Recovered Dir"
                                                                 + FolderCount.ToString());
 
                                                                 FolderCount++;
                                                                 if (FolderCountChange != null)
-                                                                    FolderCountChange(FolderCount, newSet);
+                                                                    FolderCountChange(FolderCount, newNode);
                                                             }
 
-                                                            newSet = folder.AddFile(fileName,
+                                                            newNode = folder.AddFile(fileName,
                                                             blockData.StartPosition, fileBlock.DisplayableSize, fileBlock.LastModificationDate);
-                                                            newSet.MediaName = MediaName;
-                                                            newSet.BackupDate = fileBlock.BackupDate;
-                                                            newSet.CreationDate = fileBlock.CreationDate;
-                                                            newSet.FileAttributes = fileBlock.FileAttributes;
-                                                            newSet.LastAccessDate = fileBlock.LastAccessDate;
+                                                            newNode.MediaName = MediaName;
+                                                            newNode.BackupDate = fileBlock.BackupDate;
+                                                            newNode.CreationDate = fileBlock.CreationDate;
+                                                            newNode.FileAttributes = fileBlock.FileAttributes;
+                                                            newNode.LastAccessDate = fileBlock.LastAccessDate;
 
                                                             FileCount++;
                                                             if (FileCountChange != null)
-                                                                FileCountChange(FileCount, newSet);
+                                                                FileCountChange(FileCount, newNode);
                                                         }
                                                         else if (fileBlock.StringType == StringCodeType.Unicode)
                                                         {
@@ -748,18 +748,18 @@ namespace PrinoVex.Product.BKFRepair
                                                                 if (FolderCountChange != null)
                                                                     FolderCountChange(FolderCount, folder);
                                                             }
-                                                            newSet = folder.AddFile(fileName,
+                                                            newNode = folder.AddFile(fileName,
                                                             blockData.StartPosition, fileBlock.DisplayableSize, fileBlock.LastModificationDate);
-                                                            newSet.BackupDate = fileBlock.BackupDate;
-                                                            newSet.CreationDate = fileBlock.CreationDate;
-                                                            newSet.FileAttributes = fileBlock.FileAttributes;
-                                                            newSet.LastAccessDate = fileBlock.LastAccessDate;
-                                                            newSet.MediaName = MediaName;
+                                                            newNode.BackupDate = fileBlock.BackupDate;
+                                                            newNode.CreationDate = fileBlock.CreationDate;
+                                                            newNode.FileAttributes = fileBlock.FileAttributes;
+                                                            newNode.LastAccessDate = fileBlock.LastAccessDate;
+                                                            newNode.MediaName = MediaName;
 
                                                             FileCount++;
                                                             if (FileCountChange != null)
-                                                                if (newSet != null)
-                                                                    FileCountChange(FileCount, newSet);
+                                                                if (newNode != null)
+                                                                    FileCountChange(FileCount, newNode);
                                                             
                                                         }
                                                     }
@@ -774,30 +774,30 @@ namespace PrinoVex.Product.BKFRepair
                                                 {
                                                     if (currentSet == null)
                                                     {
-                                                        newSet = tape.AddSet("Recovered Set" + setCount.ToString() + " -  ", 0);
-                                                        currentSet = newSet;
-                                                        newSet.Name = "Set-" + setCount.ToString();
-                                                        newSet.MediaName = MediaName;
+                                                        newNode = tape.AddSet("Recovered Set" + setCount.ToString() + " -  ", 0);
+                                                        currentSet = newNode;
+                                                        newNode.Name = "Set-" + setCount.ToString();
+                                                        newNode.MediaName = MediaName;
 
                                                         if (SetCountChange != null)
-                                                            SetCountChange(setCount, newSet);
+                                                            SetCountChange(setCount, newNode);
 
                                                         setCount++;
                                                     }
 
                                                     if (volume == null)
                                                     {
-                                                        newSet = currentSet.AddVolume("Recovered Volume ",
+                                                        newNode = currentSet.AddVolume("Recovered Volume ",
                                                             blockData.StartPosition);
-                                                        volume = newSet;
-                                                        newSet.MediaName = MediaName;
+                                                        volume = newNode;
+                                                        newNode.MediaName = MediaName;
 
                                                         WriteLog("Volume::Recovered Volume  " + VolumeCount.ToString());
 
                                                         VolumeCount++;
 
                                                         if (VolumeCountChange != null)
-                                                            VolumeCountChange(VolumeCount, newSet);
+                                                            VolumeCountChange(VolumeCount, newNode);
                                                     }
 
                                                     folder = volume.AddFolder("Recovered Folder",
@@ -809,15 +809,15 @@ namespace PrinoVex.Product.BKFRepair
                                                             FolderCountChange(FolderCount, folder);
                                                 }
 
-                                                newSet = folder.AddFile(fileBlock.FileName,
+                                                newNode = folder.AddFile(fileBlock.FileName,
                                                     blockData.StartPosition,
                                                     fileBlock.DisplayableSize, fileBlock.LastModificationDate);
 
-                                                newSet.BackupDate = fileBlock.BackupDate;
-                                                newSet.CreationDate = fileBlock.CreationDate;
-                                                newSet.FileAttributes = fileBlock.FileAttributes;
-                                                newSet.LastAccessDate = fileBlock.LastAccessDate;
-                                                newSet.MediaName = MediaName;
+                                                newNode.BackupDate = fileBlock.BackupDate;
+                                                newNode.CreationDate = fileBlock.CreationDate;
+                                                newNode.FileAttributes = fileBlock.FileAttributes;
+                                                newNode.LastAccessDate = fileBlock.LastAccessDate;
+                                                newNode.MediaName = MediaName;
 
                                                 FileCount++;
                                                 if (FileCountChange != null)
@@ -832,7 +832,7 @@ namespace PrinoVex.Product.BKFRepair
                                                     if (StopLoading)
                                                         break;
 
-                                                    FileCountChange(FileCount, newSet);
+                                                    FileCountChange(FileCount, newNode);
                                                 }
                                             }
                                             break;

@@ -136,7 +136,7 @@ namespace PrinoVex.Product.BKFRepair
 
         public DataSetBlockType PeekNextBlockType()
         {
-            bool blnStreamFound = false;
+            bool blnBlockFound = false;
             if ((this.BaseStream.Position + 4) >= this.BaseStream.Length) return (DataSetBlockType)0;
             DataSetBlockType blockType = (DataSetBlockType)this.ReadUInt32();
             this.BaseStream.Seek(-4, SeekOrigin.Current);
@@ -170,7 +170,7 @@ namespace PrinoVex.Product.BKFRepair
                     {
                         if (GlobalData.StopProcessing)
                         {
-                            blnStreamFound = false;
+                            blnBlockFound = false;
                             break;
                         }
 
@@ -207,7 +207,7 @@ namespace PrinoVex.Product.BKFRepair
 
                             if (blockIndex >= 0 && blockIndex < GlobalData.BufferSize + 1)
                             {
-                                blnStreamFound = true;
+                                blnBlockFound = true;
                                 GlobalData.Corrupted = true;
                                 this.BaseStream.Seek(-(GlobalData.BufferSize - blockIndex), SeekOrigin.Current);
                                 break;
@@ -230,7 +230,7 @@ namespace PrinoVex.Product.BKFRepair
                         }
                     }
 
-                    if (blnStreamFound)
+                    if (blnBlockFound)
                     {
                         blockType = PeekNextBlockType();
                     }
